@@ -1,0 +1,11 @@
+namespace RalroDex.Core;
+
+/// <summary>Локальні стани IPS_QUEUE.</summary>
+public static class JobStates
+{
+    public const string Queued = "Queued";
+    public const string Processing = "Processing";
+    public const string Succeeded = "Succeeded";
+    public const string Failed = "Failed";
+    public const string Deadletter = "Deadletter";
+}
