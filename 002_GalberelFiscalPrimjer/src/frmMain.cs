@@ -33,7 +33,7 @@ namespace Galberel.Fiscal.Primjer
             // Only a FR_VRATIO_OK reply shows a message. Any other reply ends the handler without
             // telling the user.
             kasaOdgovor = fiskalniUredjaj.TestirajGalberelFiscalServer();
-            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.FR_VRATIO_OK)
+            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
             {
                 MessageBox.Show("OK");
             }
@@ -52,7 +52,7 @@ namespace Galberel.Fiscal.Primjer
             fiskalniUredjaj.IPadresa("localhost");
 
             kasaOdgovor = fiskalniUredjaj.TestirajGalberelFiscalServer();
-            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.FR_VRATIO_OK)
+            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
             {
                 StatusUredjaja status = fiskalniUredjaj.ProvjeriStatusUredjaja();
                 // USPJEH and UPOZORENJE both count as ready. Any other status skips the work
@@ -77,7 +77,7 @@ namespace Galberel.Fiscal.Primjer
             fiskalniUredjaj.IPadresa("localhost");
 
             kasaOdgovor = fiskalniUredjaj.TestirajGalberelFiscalServer();
-            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.FR_VRATIO_OK)
+            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
             {
                 StatusUredjaja status = fiskalniUredjaj.ProvjeriStatusUredjaja();
                 if (status == StatusUredjaja.USPJEH || status == StatusUredjaja.UPOZORENJE)
@@ -121,7 +121,7 @@ namespace Galberel.Fiscal.Primjer
                             // Articles are written one at a time, so if a later row fails, the
                             // rows before it are already in the printer.
                             kasaOdgovor = fiskalniUredjaj.UpisiArtikal(noviArtikal);
-                            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.FR_VRATIO_OK)
+                            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
                             {
                                 Debug.WriteLine(noviArtikal.Naziv + ":OK");
                             }
@@ -153,7 +153,7 @@ namespace Galberel.Fiscal.Primjer
             fiskalniUredjaj.IPadresa("localhost");
 
             kasaOdgovor = fiskalniUredjaj.TestirajGalberelFiscalServer();
-            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.FR_VRATIO_OK)
+            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
             {
                 StatusUredjaja status = fiskalniUredjaj.ProvjeriStatusUredjaja();
                 if (status == StatusUredjaja.USPJEH || status == StatusUredjaja.UPOZORENJE)
@@ -186,7 +186,7 @@ namespace Galberel.Fiscal.Primjer
                         }
                         // upis svih artikala u Fiskalni uredjaj svi odjednom!
                         kasaOdgovor = fiskalniUredjaj.UpisiArtikle(artikli);
-                        if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.FR_VRATIO_OK)
+                        if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
                         {
                             Debug.WriteLine("OK");
                         }
@@ -216,7 +216,7 @@ namespace Galberel.Fiscal.Primjer
             fiskalniUredjaj.IPadresa("localhost");
 
             kasaOdgovor = fiskalniUredjaj.TestirajGalberelFiscalServer();
-            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.FR_VRATIO_OK)
+            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
             {
                 StatusUredjaja status = fiskalniUredjaj.ProvjeriStatusUredjaja();
                 if (status == StatusUredjaja.USPJEH || status == StatusUredjaja.UPOZORENJE)
@@ -246,7 +246,7 @@ namespace Galberel.Fiscal.Primjer
             fiskalniUredjaj.IPadresa("localhost");
 
             kasaOdgovor = fiskalniUredjaj.TestirajGalberelFiscalServer();
-            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.FR_VRATIO_OK)
+            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
             {
                 StatusUredjaja status = fiskalniUredjaj.ProvjeriStatusUredjaja();
                 if (status == StatusUredjaja.USPJEH || status == StatusUredjaja.UPOZORENJE)
@@ -275,7 +275,7 @@ namespace Galberel.Fiscal.Primjer
             fiskalniUredjaj.IPadresa("localhost");
 
             kasaOdgovor = fiskalniUredjaj.TestirajGalberelFiscalServer();
-            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.FR_VRATIO_OK)
+            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
             {
                 StatusUredjaja status = fiskalniUredjaj.ProvjeriStatusUredjaja();
                 if (status == StatusUredjaja.USPJEH || status == StatusUredjaja.UPOZORENJE)
@@ -302,7 +302,7 @@ namespace Galberel.Fiscal.Primjer
                             noviKupac.Grad = rdr.GetString(4);
 
                             kasaOdgovor = fiskalniUredjaj.UpisiKupca(noviKupac);
-                            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.FR_VRATIO_OK)
+                            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
                             {
                                 Debug.WriteLine(noviKupac.Naziv + ":OK");
                             }
@@ -334,7 +334,7 @@ namespace Galberel.Fiscal.Primjer
             fiskalniUredjaj.IPadresa("localhost");
 
             kasaOdgovor = fiskalniUredjaj.TestirajGalberelFiscalServer();
-            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.FR_VRATIO_OK)
+            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
             {
                 StatusUredjaja status = fiskalniUredjaj.ProvjeriStatusUredjaja();
                 if (status == StatusUredjaja.USPJEH || status == StatusUredjaja.UPOZORENJE)
@@ -398,7 +398,7 @@ namespace Galberel.Fiscal.Primjer
                         noviRacun.DodajVrstuPlacanja(VrstePlacanja.Gotovina, 0.0);
                         // stampanje fiskalnog racuna sa vec unesenim podacima
                         kasaOdgovor = fiskalniUredjaj.StampatiFiskalniRacun(noviRacun);
-                        if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.FR_VRATIO_OK)
+                        if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
                         {
                             Debug.WriteLine("OK");
                         }
@@ -429,7 +429,7 @@ namespace Galberel.Fiscal.Primjer
             fiskalniUredjaj.IPadresa("localhost");
 
             kasaOdgovor = fiskalniUredjaj.TestirajGalberelFiscalServer();
-            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.FR_VRATIO_OK)
+            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
             {
                 StatusUredjaja status = fiskalniUredjaj.ProvjeriStatusUredjaja();
                 if (status == StatusUredjaja.USPJEH || status == StatusUredjaja.UPOZORENJE)
@@ -488,7 +488,7 @@ namespace Galberel.Fiscal.Primjer
                         noviRacun.DodajVrstuPlacanja(VrstePlacanja.Gotovina, 0.0);
                         // zavrsetak racuna u fiskalnom uredjaju
                         kasaOdgovor = fiskalniUredjaj.ZavrsiRacun();
-                        if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.FR_VRATIO_OK)
+                        if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
                         {
                             Debug.WriteLine("OK");
                         }
@@ -519,7 +519,7 @@ namespace Galberel.Fiscal.Primjer
             fiskalniUredjaj.IPadresa("localhost");
 
             kasaOdgovor = fiskalniUredjaj.TestirajGalberelFiscalServer();
-            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.FR_VRATIO_OK)
+            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
             {
                 StatusUredjaja status = fiskalniUredjaj.ProvjeriStatusUredjaja();
                 if (status == StatusUredjaja.USPJEH || status == StatusUredjaja.UPOZORENJE)
@@ -575,7 +575,7 @@ namespace Galberel.Fiscal.Primjer
                         noviRacun.DodajVrstuPlacanja(VrstePlacanja.Gotovina, 0.0);
                         // stampanje reklamiranog racuna sa vec unesenim podacima
                         kasaOdgovor = fiskalniUredjaj.StampatiReklamiraniRacun(noviRacun);
-                        if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.FR_VRATIO_OK)
+                        if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
                         {
                             Debug.WriteLine("OK");
                         }
@@ -607,7 +607,7 @@ namespace Galberel.Fiscal.Primjer
 
             kasaOdgovor = fiskalniUredjaj.TestirajGalberelFiscalServer();
 
-            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.FR_VRATIO_OK)
+            if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
             {
                 StatusUredjaja status = fiskalniUredjaj.ProvjeriStatusUredjaja();
                 if (status == StatusUredjaja.USPJEH || status == StatusUredjaja.UPOZORENJE)
@@ -615,7 +615,7 @@ namespace Galberel.Fiscal.Primjer
                     // No database access is needed here. The report is printed only after the same
                     // server and status checks as the other handlers.
                     kasaOdgovor = fiskalniUredjaj.StampatiDnevniIzvjestaj();
-                    if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.FR_VRATIO_OK)
+                    if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
                     {
                         Debug.WriteLine("OK");
                     }

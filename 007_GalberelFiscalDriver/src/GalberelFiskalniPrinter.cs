@@ -380,9 +380,10 @@ namespace Galberel.Fiscal.Driver
              {
                  foreach (RacunStavka rs in _racun.StavkeRacuna)
                  {
-                     if ((object)rs == (object)stavka)
+                     if (rs.artikal.Sifra == artikal.Sifra && rs.artikal.Cijena == cijena
+                         && rs.Kolicina == kolicina && rs.Rabat == rabat)
                      {
-                        _racun.StavkeRacuna.Remove(stavka);
+                        _racun.StavkeRacuna.Remove(rs);
                         break;
                      }
                  }
@@ -611,6 +612,28 @@ namespace Galberel.Fiscal.Driver
             if (lDoc != null)
                 lIznos = (double)XmlUpload.DeserializeObject(lDoc.InnerXml, typeof(double));
             return lIznos;
+        }
+
+        public long BrojArtikala()
+        {
+            long lBroj = 0;
+            string serveraddress = "http://" + this._ipadresa + ":" + this._port.ToString();
+            string SerializedString = XmlUpload.SerializeObject(lBroj, typeof(long));
+            XmlDocument lDoc = XmlUpload.PostXMLTransaction(serveraddress + "/BrojArtikala", SerializedString);
+            if (lDoc != null)
+                lBroj = (long)XmlUpload.DeserializeObject(lDoc.InnerXml, typeof(long));
+            return lBroj;
+        }
+
+        public long MaxBrojStavkiPoRacunu()
+        {
+            long lBroj = 0;
+            string serveraddress = "http://" + this._ipadresa + ":" + this._port.ToString();
+            string SerializedString = XmlUpload.SerializeObject(lBroj, typeof(long));
+            XmlDocument lDoc = XmlUpload.PostXMLTransaction(serveraddress + "/MaxBrojStavkiPoRacunu", SerializedString);
+            if (lDoc != null)
+                lBroj = (long)XmlUpload.DeserializeObject(lDoc.InnerXml, typeof(long));
+            return lBroj;
         }
 
         public long SljedeciPLU(long odBroja)

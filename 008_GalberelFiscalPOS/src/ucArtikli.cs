@@ -128,7 +128,7 @@ namespace Galberel.Fiscal.POS
                     {
                         resp = rowAction(selectedRow);
                     }
-                    if (resp.VrstaOdgovora != VrsteOdgovora.OperacijaJeUspjesna) break;
+                    if (resp.VrstaOdgovora != VrsteOdgovora.OK) break;
                 }
                 ShowMessage(resp, actionCompleteMsg);
             }
@@ -169,7 +169,7 @@ namespace Galberel.Fiscal.POS
         {
             string msg = string.Empty;
             MessageBoxIcon icon = MessageBoxIcon.Information;
-            if (odg.VrstaOdgovora == VrsteOdgovora.OperacijaJeUspjesna)
+            if (odg.VrstaOdgovora == VrsteOdgovora.OK)
             {
                 msg = actionCompleteMsg;
             }

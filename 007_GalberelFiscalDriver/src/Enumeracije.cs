@@ -1,0 +1,80 @@
+using System.Runtime.InteropServices;
+
+namespace Galberel.Fiscal.Driver
+{
+    /// <summary>
+    /// Vrste odgovora fiskalnog servera.
+    /// </summary>
+    [ComVisibleAttribute(true)]
+    public enum VrsteOdgovora
+    {
+        OK,
+        Greska
+    }
+
+    /// <summary>
+    /// Vrste zahtjeva koji se šalju fiskalnom serveru.
+    /// </summary>
+    [ComVisibleAttribute(true)]
+    public enum VrsteZahtjeva
+    {
+        StampajFiskalniRacun,
+        StampajReklamiraniRacun,
+        StampajDuplikatFiskalnogRacuna,
+        StampajDuplikatReklamiranogRacuna,
+        StampajDuplikatPresjekaStanja,
+        StampajPeriodicniIzvjestaj,
+        StampajDuplikatPeriodicnogIzvjestaja,
+        UnosStavkePoStavkuNaFiskalniRacun,
+        StavkaPoStavkuUnos,
+        KupacPoStavkuUnos,
+        BrisiStavkuRacuna,
+        PrekiniStampanjeRacuna,
+        UpisiArtikal,
+        UnosNovca,
+        PovrationNovca,
+        OsnovneInformacije,
+        UpisiNaDisplej,
+        NapustiFiskalniPrinter
+    }
+
+    /// <summary>
+    /// Vrste plaćanja.
+    /// </summary>
+    [ComVisibleAttribute(true)]
+    public enum VrstePlacanja
+    {
+        Gotovina,
+        Cek,
+        Virman,
+        KreditnomKarticom
+    }
+
+    [ComVisibleAttribute(true)]
+    public enum StatusUredjaja
+    {
+        Normalan
+    }
+
+    [ComVisibleAttribute(true)]
+    public enum RezimRada
+    {
+        Normalan
+    }
+
+    /// <summary>
+    /// Štampa cijelog računa odjednom ili stavku po stavku.
+    /// </summary>
+    [ComVisibleAttribute(true)]
+    public enum RezimProdaje
+    {
+        StampaSvihStavki,
+        StampaStavkaPoStavka
+    }
+
+    [ComVisibleAttribute(true)]
+    public enum VrstaKomunikacije
+    {
+        PrekoGalberelFiscalServera
+    }
+}

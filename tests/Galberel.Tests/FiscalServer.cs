@@ -1,0 +1,49 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace Galberel.Tests
+{
+    /// <summary>Runs the fiscal-server stand-in (stubs/GalberelFiscalServer) on a port for the tests.</summary>
+    public class FiscalServer : IDisposable
+    {
+        public const int DefaultPort = 8085;
+        readonly Process _process;
+
+        public FiscalServer(int port, string arguments)
+        {
+            string dll = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+                "../../../../../stubs/GalberelFiscalServer/bin/Debug/net10.0/GalberelFiscalServer.dll"));
+            var info = new ProcessStartInfo("dotnet", "\"" + dll + "\" " + port + " " + arguments)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            _process = Process.Start(info);
+            string first = _process.StandardOutput.ReadLine();
+            Assert.Contains("listening", first);
+            new System.Threading.Thread(() => _process.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+        }
+
+        public void Dispose()
+        {
+            _process.Kill();
+            _process.WaitForExit();
+            _process.Dispose();
+        }
+    }
+
+    /// <summary>The stand-in on port 8085, where the programs look for it, shared by the tests of one collection.</summary>
+    public sealed class DefaultFiscalServer : FiscalServer
+    {
+        public DefaultFiscalServer() : base(DefaultPort, "")
+        {
+        }
+    }
+
+    [CollectionDefinition("fiscal server")]
+    public class FiscalServerCollection : ICollectionFixture<DefaultFiscalServer>
+    {
+    }
+}
