@@ -159,9 +159,9 @@ namespace Galberel.Fiscal.POS
                     _printer.UpisiNaDisplej2(txtNaziv.Text,
                                              AlignStringsLCD(20, txtKolicina.Text + "X", txtCijena.Text));
 
+                    _bind.Add(stavka);
                     RecalculateValues();
                     lblIznos.Text = _iznos.ToString();
-                    _bind.Add(stavka);
                     dgMain.ClearSelection();
                     dgMain.Rows[dgMain.RowCount - 1].Selected = true;
 

@@ -10,6 +10,7 @@ namespace Galberel.Tests
     {
         public const int DefaultPort = 8085;
         readonly Process _process;
+        readonly System.Text.StringBuilder _output = new System.Text.StringBuilder();
 
         public FiscalServer(int port, string arguments)
         {
@@ -23,7 +24,20 @@ namespace Galberel.Tests
             _process = Process.Start(info);
             string first = _process.StandardOutput.ReadLine();
             Assert.Contains("listening", first);
-            new System.Threading.Thread(() => _process.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+            new System.Threading.Thread(ReadOutput) { IsBackground = true }.Start();
+        }
+
+        /// <summary>What the stand-in has printed: one line per request, and the texts it prints.</summary>
+        public string Output
+        {
+            get { lock (_output) return _output.ToString(); }
+        }
+
+        void ReadOutput()
+        {
+            string line;
+            while ((line = _process.StandardOutput.ReadLine()) != null)
+                lock (_output) _output.AppendLine(line);
         }
 
         public void Dispose()
