@@ -3,7 +3,7 @@
 # then the RalroDex (net10.0) tests.
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet build Enterprise.sln
+dotnet build Enterprise.slnx
 export MONO_IOMAP=all
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
 xvfb-run -a mono "$runner" tests/Galberel.Tests/bin/Debug/net48/Galberel.Tests.dll -noshadow
