@@ -30,7 +30,7 @@ namespace Galberel.Fiscal.Primjer
             // The fiscal server is expected on the same machine as this tool.
             fiskalniUredjaj.IPadresa("localhost");
 
-            // Only a FR_VRATIO_OK reply shows a message. Any other reply ends the handler without
+            // Only an OK reply shows a message. Any other reply ends the handler without
             // telling the user.
             kasaOdgovor = fiskalniUredjaj.TestirajGalberelFiscalServer();
             if (kasaOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
@@ -298,7 +298,7 @@ namespace Galberel.Fiscal.Primjer
                             noviKupac.Adresa = rdr.GetString(2);
                             // Int32.Parse throws FormatException on an empty or non-numeric
                             // postcode. Customers written before that row stay in the printer.
-                            noviKupac.PostanskiBroj = Int32.Parse(rdr.GetString(3));
+                            noviKupac.PostanskiBroj = Int32.Parse(rdr.GetString(3)).ToString();
                             noviKupac.Grad = rdr.GetString(4);
 
                             kasaOdgovor = fiskalniUredjaj.UpisiKupca(noviKupac);
@@ -357,7 +357,7 @@ namespace Galberel.Fiscal.Primjer
                             noviKupac.IDbroj = rdr.GetValue(0).ToString();
                             noviKupac.Naziv = rdr.GetString(1);
                             noviKupac.Adresa = rdr.GetString(2);
-                            noviKupac.PostanskiBroj = Int32.Parse(rdr.GetString(3));
+                            noviKupac.PostanskiBroj = Int32.Parse(rdr.GetString(3)).ToString();
                             noviKupac.Grad = rdr.GetString(4);
                         }
                         // zatvoriti primljen rezultat
@@ -389,6 +389,7 @@ namespace Galberel.Fiscal.Primjer
                             // of quantity and discount below.
                             noviArtikal.Cijena = rdr.GetDouble(4);
 
+                            noviRacunStavka.artikal = noviArtikal;
                             noviRacunStavka.Kolicina = (double)rdr.GetValue(3);
                             noviRacunStavka.Rabat = (double)rdr.GetValue(5);
                             // dodati stavku u listu stavki racuna
@@ -450,7 +451,7 @@ namespace Galberel.Fiscal.Primjer
                             noviKupac.IDbroj = rdr.GetValue(0).ToString();
                             noviKupac.Naziv = rdr.GetString(1);
                             noviKupac.Adresa = rdr.GetString(2);
-                            noviKupac.PostanskiBroj = Int32.Parse(rdr.GetString(3));
+                            noviKupac.PostanskiBroj = Int32.Parse(rdr.GetString(3)).ToString();
                             noviKupac.Grad = rdr.GetString(4);
                         }
                         // zatvoriti primljen rezultat
@@ -479,6 +480,7 @@ namespace Galberel.Fiscal.Primjer
                             noviArtikal.Stopa = (VrstePoreskihStopa)rdr.GetInt16(8);
                             noviArtikal.Cijena = rdr.GetDouble(4);
 
+                            noviRacunStavka.artikal = noviArtikal;
                             noviRacunStavka.Kolicina = (double)rdr.GetValue(3);
                             noviRacunStavka.Rabat = (double)rdr.GetValue(5);
                             // dodavanje stavke racuna u fiskalni uredjaj
@@ -540,7 +542,7 @@ namespace Galberel.Fiscal.Primjer
                             noviKupac.IDbroj = rdr.GetValue(0).ToString();
                             noviKupac.Naziv = rdr.GetString(1);
                             noviKupac.Adresa = rdr.GetString(2);
-                            noviKupac.PostanskiBroj = Int32.Parse(rdr.GetString(3));
+                            noviKupac.PostanskiBroj = Int32.Parse(rdr.GetString(3)).ToString();
                             noviKupac.Grad = rdr.GetString(4);
                         }
                         // zatvoriti primljen rezultat
@@ -566,6 +568,7 @@ namespace Galberel.Fiscal.Primjer
                             noviArtikal.Stopa = (VrstePoreskihStopa)rdr.GetInt16(8);
                             noviArtikal.Cijena = rdr.GetDouble(4);
 
+                            noviRacunStavka.artikal = noviArtikal;
                             noviRacunStavka.Kolicina = (double)rdr.GetValue(3);
                             noviRacunStavka.Rabat = (double)rdr.GetValue(5);
                             // dodati stavku u listu stavki racuna

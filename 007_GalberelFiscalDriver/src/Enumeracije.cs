@@ -53,13 +53,17 @@ namespace Galberel.Fiscal.Driver
     [ComVisibleAttribute(true)]
     public enum StatusUredjaja
     {
-        Normalan
+        Normalan,
+        USPJEH,
+        UPOZORENJE,
+        GRESKA
     }
 
     [ComVisibleAttribute(true)]
     public enum RezimRada
     {
-        Normalan
+        Normalan,
+        StampaIRadSaBazom
     }
 
     /// <summary>
@@ -70,6 +74,15 @@ namespace Galberel.Fiscal.Driver
     {
         StampaSvihStavki,
         StampaStavkaPoStavka
+    }
+
+    /// <summary>
+    /// Vrste fiskalnih uređaja kojima fiskalni server upravlja.
+    /// </summary>
+    [ComVisibleAttribute(true)]
+    public enum VrsteFiskalnihUredjaja
+    {
+        HSMHellMKIII
     }
 
     [ComVisibleAttribute(true)]

@@ -21,6 +21,7 @@ namespace Galberel.Fiscal.Driver
         private string _broj = "0";
         private RezimProdaje _rezimprodaje = RezimProdaje.StampaSvihStavki;
         private VrstaKomunikacije _komunikacija = VrstaKomunikacije.PrekoGalberelFiscalServera;
+        private VrsteFiskalnihUredjaja _vrstaUredjaja = VrsteFiskalnihUredjaja.HSMHellMKIII;
 
         /// <summary>
        /// Konstruktor fiskalnog uređaja koji inicijalizuje vrijednosti po default-u ip adrese i porta.
@@ -168,6 +169,115 @@ namespace Galberel.Fiscal.Driver
            lZahtjev.VrstaZahtjeva = VrsteZahtjeva.StampajDuplikatPresjekaStanja;
            lZahtjev.AddParametar("Text",dokument);
            return PostZahtjev(lZahtjev, "StampatiNefiskalniDokument");
+       }
+
+       /// <summary>
+       /// Vrsta fiskalnog uređaja kojim upravlja fiskalni server.
+       /// </summary>
+       public VrsteFiskalnihUredjaja VrstaUredjaja
+       {
+           get { return _vrstaUredjaja; }
+           set { _vrstaUredjaja = value; }
+       }
+
+       /// <summary>
+       /// Postavlja adresu računara na kome se nalazi fiskalni server.
+       /// </summary>
+       public void IPadresa(string ipadresa)
+       {
+           this._ipadresa = ipadresa;
+       }
+
+       /// <summary>
+       /// Provjerava da li fiskalni server odgovara.
+       /// </summary>
+       public KasaOdgovor TestirajGalberelFiscalServer()
+       {
+           Zahtjev lZahtjev = new Zahtjev();
+           lZahtjev.BrojZahtjeva = this.BrojZahtjeva;
+           return PostZahtjev(lZahtjev, "TestirajGalberelFiscalServer");
+       }
+
+       /// <summary>
+       /// Provjerava status fiskalnog uređaja.
+       /// </summary>
+       /// <returns>USPJEH, UPOZORENJE kada odgovor nosi upozorenje, ili GRESKA.</returns>
+       public StatusUredjaja ProvjeriStatusUredjaja()
+       {
+           Zahtjev lZahtjev = new Zahtjev();
+           lZahtjev.BrojZahtjeva = this.BrojZahtjeva;
+           KasaOdgovor lOdgovor = PostZahtjev(lZahtjev, "ProvjeriStatusUredjaja");
+           if (lOdgovor.VrstaOdgovora != VrsteOdgovora.OK)
+               return StatusUredjaja.GRESKA;
+           foreach (Odgovor odgovor in lOdgovor.Odgovori)
+           {
+               if (odgovor.Naziv == "Upozorenje")
+                   return StatusUredjaja.UPOZORENJE;
+           }
+           return StatusUredjaja.USPJEH;
+       }
+
+       /// <summary>
+       /// Upisuje kupca u memoriju kupaca printera.
+       /// </summary>
+       public KasaOdgovor UpisiKupca(Kupac kupac)
+       {
+           NoviZahtjev<Kupac> lZahtjev = new NoviZahtjev<Kupac>();
+           lZahtjev.BrojZahtjeva = this.BrojZahtjeva;
+           lZahtjev.NoviObjekat = kupac;
+           return PostZahtjev(lZahtjev, "UpisiKupca");
+       }
+
+       public ArtikalList CitajSveArtikle()
+       {
+           ArtikalList aList = null;
+           string serveraddress = "http://" + this._ipadresa + ":" + this._port.ToString();
+           XmlDocument lDoc = XmlUpload.PostXMLTransaction(serveraddress + "/CitajSveArtikle", XmlUpload.SerializeObject(new Zahtjev(), typeof(Zahtjev)));
+           if (lDoc != null)
+               aList = (ArtikalList)XmlUpload.DeserializeObject(lDoc.InnerXml, typeof(ArtikalList));
+           return aList;
+       }
+
+       public KupacList CitajSveKupce()
+       {
+           KupacList kList = null;
+           string serveraddress = "http://" + this._ipadresa + ":" + this._port.ToString();
+           XmlDocument lDoc = XmlUpload.PostXMLTransaction(serveraddress + "/CitajSveKupce", XmlUpload.SerializeObject(new Zahtjev(), typeof(Zahtjev)));
+           if (lDoc != null)
+               kList = (KupacList)XmlUpload.DeserializeObject(lDoc.InnerXml, typeof(KupacList));
+           return kList;
+       }
+
+       /// <summary>
+       /// Otvara račun stavka po stavka za dati račun (s kupcem) i čuva ga do ZavrsiRacun.
+       /// </summary>
+       public KasaOdgovor ZapocniNoviRacun(Racun racun)
+       {
+           _racun = racun;
+           NoviZahtjev<Racun> lZahtjev = new NoviZahtjev<Racun>();
+           lZahtjev.BrojZahtjeva = racun.BrojRacuna;
+           lZahtjev.VrstaZahtjeva = VrsteZahtjeva.UnosStavkePoStavkuNaFiskalniRacun;
+           lZahtjev.NoviObjekat = racun;
+           return PostZahtjev(lZahtjev, "ZapocniNoviRacun");
+       }
+
+       /// <summary>
+       /// Šalje vrste plaćanja računa otvorenog sa ZapocniNoviRacun(Racun) i zatvara ga.
+       /// </summary>
+       public KasaOdgovor ZavrsiRacun()
+       {
+           KasaOdgovor lOdgovor = new KasaOdgovor();
+           foreach (VrstaPlacanja vp in _racun.VrstePlacanja)
+           {
+               NoviZahtjev<VrstaPlacanja> lZahtjev = new NoviZahtjev<VrstaPlacanja>();
+               lZahtjev.BrojZahtjeva = _racun.BrojRacuna;
+               lZahtjev.NoviObjekat = vp;
+               lOdgovor = PostZahtjev(lZahtjev, "DodajVrstuPlacanja");
+               if (lOdgovor.VrstaOdgovora != VrsteOdgovora.OK)
+                   break;
+           }
+           _racun = null;
+           return lOdgovor;
        }
 
        public string BrojZahtjeva

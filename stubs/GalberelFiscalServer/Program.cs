@@ -79,6 +79,7 @@ sealed class FiscalDevice(Dictionary<string, string> operators, string ibfm, str
     readonly SortedDictionary<double, XElement> _artikli = new();
     readonly Dictionary<string, int> _brojaci = new();
     readonly Dictionary<string, double> _kasa = new();
+    readonly SortedDictionary<string, XElement> _kupci = new();
     OtvoreniRacun? _racun;
     string _linija1 = "", _linija2 = "";
 
@@ -86,6 +87,7 @@ sealed class FiscalDevice(Dictionary<string, string> operators, string ibfm, str
     {
         public bool Reklamirani { get; } = reklamirani;
         public List<XElement> Stavke { get; } = new();
+        public double Placeno { get; set; }
     }
 
     public XElement Handle(string method, XElement request) => method switch
@@ -97,7 +99,8 @@ sealed class FiscalDevice(Dictionary<string, string> operators, string ibfm, str
         "resetzahtjevanaserveru" or "prekiniracun" => Zatvori(),
         "ping" => Ok(("IBFM4", ibfm), ("FM6", fm6)),
         "osnovneinformacije" => Ok(new[] { ("IBFM", ibfm), ("FM6", fm6), ("FabrickiBroj", fabricki) }.Where(a => a.Item2 != "").ToArray()),
-        "provjeristatusuredjaja" or "testirajgalberelfiscalserver" => greska != "" ? Greska(greska)
+        "testirajgalberelfiscalserver" => Ok(),
+        "provjeristatusuredjaja" => greska != "" ? Greska(greska)
             : upozorenje != "" ? Ok(("Upozorenje", upozorenje)) : Ok(("Status", "OK")),
         "citajdatumivrijeme" => Ok(("Datum", DateTime.Now.ToString("dd.MM.yyyy", Inv)), ("Vrijeme", DateTime.Now.ToString("HH:mm:ss", Inv))),
 
@@ -106,6 +109,9 @@ sealed class FiscalDevice(Dictionary<string, string> operators, string ibfm, str
         "citajartikal" => Artikal(Broj(request.Value)),
         "citajartikal2" => Artikal(Broj(Text(request, "Sifra"))),
         "citajartikle" => ListaArtikala(Raspon(request).Select(s => _artikli[s])),
+        "citajsveartikle" => ListaArtikala(_artikli.Values),
+        "upisikupca" => UpisiKupca(Objekat(request)),
+        "citajsvekupce" => new XElement("ListaKupaca", new XElement("Kupci", _kupci.Values.Select(k => new XElement(k)))),
         "validirajartikle" => ListaArtikala(request.Descendants().Where(e => e.Name.LocalName == "Artikal" && Validan(e))),
         "resetujartikle" => Resetuj(Raspon(request)),
         "brojartikala" => new XElement("long", _artikli.Count),
@@ -187,6 +193,15 @@ sealed class FiscalDevice(Dictionary<string, string> operators, string ibfm, str
         return odgovori.FirstOrDefault(o => o.Element("VrstaOdgovora")!.Value != "OK") ?? Ok(("Upisano", odgovori.Count.ToString(Inv)));
     }
 
+    XElement UpisiKupca(XElement kupac)
+    {
+        var idbroj = Text(kupac, "IDbroj");
+        if (idbroj == "")
+            return Greska("ERROR_FISCAL_INVALID");
+        _kupci[idbroj] = new XElement("Kupac", kupac.Elements());
+        return Ok(("IDbroj", idbroj));
+    }
+
     XElement Artikal(double sifra) => _artikli.TryGetValue(sifra, out var a) ? new XElement(a) : new XElement("Artikal");
 
     static XElement ListaArtikala(IEnumerable<XElement> artikli) =>
@@ -257,13 +272,18 @@ sealed class FiscalDevice(Dictionary<string, string> operators, string ibfm, str
         return Ok(("Iznos", Ukupno(_racun.Stavke).ToString("0.00", Inv)));
     }
 
-    /// <summary>A payment of 0 closes the receipt opened item by item and prints it.</summary>
+    /// <summary>
+    /// A payment of 0 (the rest of the amount), or payments that reach the total, close the receipt
+    /// opened item by item and print it.
+    /// </summary>
     XElement Placanje(XElement request)
     {
-        if (_racun is null)
+        var iznos = Broj(Text(request, "Iznos"));
+        if (_racun is null || double.IsNaN(iznos) || iznos < 0)
             return Greska("ERROR_FISCAL_INVALID");
-        if (Broj(Text(request, "Iznos")) != 0)
-            return Ok();
+        _racun.Placeno += iznos;
+        if (iznos != 0 && _racun.Placeno < Ukupno(_racun.Stavke))
+            return Ok(("Preostalo", (Ukupno(_racun.Stavke) - _racun.Placeno).ToString("0.00", Inv)));
         var racun = _racun;
         _racun = null;
         return Stampaj(racun.Stavke, racun.Reklamirani ? "ReklamiraniRacun" : "Racun");

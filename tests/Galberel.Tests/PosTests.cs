@@ -19,30 +19,19 @@ namespace Galberel.Tests
         readonly string _dir = Path.Combine(Path.GetTempPath(), "pos" + Guid.NewGuid().ToString("N"));
         readonly frmMain _main = new frmMain();
         readonly GalberelFiskalniPrinter _printer = new GalberelFiskalniPrinter("localhost", FiscalServer.DefaultPort);
-        readonly List<string> _messages = new List<string>();
-        readonly Timer _timer = new Timer { Interval = 50 };
+        readonly MessageBoxes _boxes = new MessageBoxes();
 
         public PosTests(DefaultFiscalServer server)
         {
             _server = server;
             Directory.CreateDirectory(_dir);
             Environment.CurrentDirectory = _dir;
-            // answers every message box with its first button (OK, or Yes) and keeps its text
-            _timer.Tick += delegate
-            {
-                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                {
-                    _messages.Add((string)Field<object>(form, "msgbox_text"));
-                    Field<Button[]>(form, "buttons")[0].PerformClick();
-                }
-            };
-            _timer.Start();
             _main.Show();
         }
 
         public void Dispose()
         {
-            _timer.Dispose();
+            _boxes.Dispose();
             _main.Dispose();
             Environment.CurrentDirectory = _oldDir;
             Directory.Delete(_dir, true);
@@ -50,13 +39,12 @@ namespace Galberel.Tests
 
         static T Field<T>(object o, string name)
         {
-            for (Type t = o.GetType(); t != null; t = t.BaseType)
-            {
-                FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.NonPublic);
-                if (field != null)
-                    return (T)field.GetValue(o);
-            }
-            throw new MissingFieldException(name);
+            return MessageBoxes.Field<T>(o, name);
+        }
+
+        List<string> _messages
+        {
+            get { return _boxes.Texts; }
         }
 
         T Open<T>(string menu) where T : Control
