@@ -1,3 +1,5 @@
+using RalroDex.Core.Remote;
+
 namespace RalroDex.Core;
 
 public static class GatewayDeviceRegistrationHelper

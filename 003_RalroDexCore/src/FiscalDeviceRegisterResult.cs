@@ -1,0 +1,3 @@
+namespace RalroDex.Core;
+
+public sealed record FiscalDeviceRegisterResult(Guid DeviceId);
