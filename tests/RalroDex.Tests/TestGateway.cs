@@ -93,21 +93,66 @@ public sealed class FakeRemoteQueue : IRemoteQueueClient
 public sealed class FiscalServerFixture : IDisposable
 {
     public const int Port = 8095;
-    private readonly Process _process;
+    private readonly DotnetProcess _process = DotnetProcess.StandIn("GalberelFiscalServer", Port.ToString());
 
-    public FiscalServerFixture()
+    public void Dispose() => _process.Dispose();
+}
+
+/// <summary>A program of this repository run with dotnet, its output collected.</summary>
+public sealed class DotnetProcess : IDisposable
+{
+    private readonly Process _process;
+    private readonly System.Text.StringBuilder _output = new();
+
+    public DotnetProcess(string dll, string arguments, string? dataRoot = null)
     {
-        var dll = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory,
-            "../../../../../stubs/GalberelFiscalServer/bin/Debug/net10.0/GalberelFiscalServer.dll"));
-        _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" {Port}") { RedirectStandardOutput = true })!;
-        Assert.Contains("listening", _process.StandardOutput.ReadLine());
-        _ = _process.StandardOutput.ReadToEndAsync();
+        var info = new ProcessStartInfo("dotnet", $"\"{dll}\" {arguments}") { RedirectStandardOutput = true };
+        if (dataRoot is not null)
+            info.Environment[GatewayPaths.DataRootEnvironmentVariable] = dataRoot;
+        _process = Process.Start(info)!;
+        new Thread(() =>
+        {
+            while (_process.StandardOutput.ReadLine() is { } line)
+                lock (_output) _output.AppendLine(line);
+        }) { IsBackground = true }.Start();
+    }
+
+    public string Output
+    {
+        get { lock (_output) return _output.ToString(); }
+    }
+
+    /// <summary>A stand-in of stubs/, once it listens.</summary>
+    public static DotnetProcess StandIn(string name, string arguments)
+    {
+        var process = new DotnetProcess(Built($"stubs/{name}", name), arguments);
+        Assert.True(process.WaitFor("listening"), process.Output);
+        return process;
+    }
+
+    public static string Built(string folder, string assembly) =>
+        Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, $"../../../../../{folder}/bin/Debug/net10.0/{assembly}.dll"));
+
+    public bool WaitFor(string text, int seconds = 20)
+    {
+        for (var until = DateTime.UtcNow.AddSeconds(seconds); DateTime.UtcNow < until; Thread.Sleep(100))
+            if (Output.Contains(text, StringComparison.Ordinal))
+                return true;
+        return false;
+    }
+
+    public int WaitForExit()
+    {
+        Assert.True(_process.WaitForExit(60_000));
+        return _process.ExitCode;
     }
 
     public void Dispose()
     {
-        _process.Kill();
+        if (!_process.HasExited)
+            _process.Kill();
         _process.WaitForExit();
+        _process.Dispose();
     }
 }
 
