@@ -6,5 +6,5 @@ cd "$(dirname "$0")"
 dotnet build Enterprise.slnx
 export MONO_IOMAP=all
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-xvfb-run -a mono "$runner" tests/Galberel.Tests/bin/Debug/net48/Galberel.Tests.dll -noshadow
+xvfb-run -a mono "$runner" tests/Galberel.Tests/bin/Debug/net48/Galberel.Tests.dll -noshadow -noappdomain
 dotnet test tests/RalroDex.Tests/RalroDex.Tests.csproj --no-build

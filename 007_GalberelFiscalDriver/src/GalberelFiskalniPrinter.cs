@@ -726,21 +726,20 @@ namespace Galberel.Fiscal.Driver
 
         public long BrojArtikala()
         {
-            long lBroj = 0;
-            string serveraddress = "http://" + this._ipadresa + ":" + this._port.ToString();
-            string SerializedString = XmlUpload.SerializeObject(lBroj, typeof(long));
-            XmlDocument lDoc = XmlUpload.PostXMLTransaction(serveraddress + "/BrojArtikala", SerializedString);
-            if (lDoc != null)
-                lBroj = (long)XmlUpload.DeserializeObject(lDoc.InnerXml, typeof(long));
-            return lBroj;
+            return CitajBroj("BrojArtikala");
         }
 
         public long MaxBrojStavkiPoRacunu()
         {
+            return CitajBroj("MaxBrojStavkiPoRacunu");
+        }
+
+        private long CitajBroj(string address)
+        {
             long lBroj = 0;
             string serveraddress = "http://" + this._ipadresa + ":" + this._port.ToString();
             string SerializedString = XmlUpload.SerializeObject(lBroj, typeof(long));
-            XmlDocument lDoc = XmlUpload.PostXMLTransaction(serveraddress + "/MaxBrojStavkiPoRacunu", SerializedString);
+            XmlDocument lDoc = XmlUpload.PostXMLTransaction(serveraddress + "/" + address, SerializedString);
             if (lDoc != null)
                 lBroj = (long)XmlUpload.DeserializeObject(lDoc.InnerXml, typeof(long));
             return lBroj;

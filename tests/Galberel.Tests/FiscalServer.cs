@@ -14,7 +14,7 @@ namespace Galberel.Tests
 
         public FiscalServer(int port, string arguments)
         {
-            string dll = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+            string dll = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(FiscalServer).Assembly.Location),
                 "../../../../../stubs/GalberelFiscalServer/bin/Debug/net10.0/GalberelFiscalServer.dll"));
             var info = new ProcessStartInfo("dotnet", "\"" + dll + "\" " + port + " " + arguments)
             {

@@ -13,7 +13,7 @@ namespace Galberel.Tests
         {
             Directory.CreateDirectory(_dir);
             string exe = "Galberel.Fiscal.Update.exe";
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, exe), Path.Combine(_dir, exe));
+            File.Copy(Path.Combine(Path.GetDirectoryName(typeof(FiscalServer).Assembly.Location), exe), Path.Combine(_dir, exe));
             File.WriteAllText(Path.Combine(_dir, "app.txt"), "old");
         }
 
