@@ -202,7 +202,12 @@ namespace XteaLibraryDotNet
                     
                     int result = xteaLibrary.XteaDecrypt(inputBlock, blockSize, decryptBin, cryptKey);
 
-                    Array.Resize(ref decryptBin, Array.IndexOf(decryptBin, (byte)0));
+                    // Zero bytes at the end of a block are its padding; a block that is not the last
+                    // keeps at least the blockSize - 1 bytes that CryptInBlocks put in it.
+                    int length = Array.FindLastIndex(decryptBin, b => b != 0) + 1;
+                    if (inputStream.Position < inputStream.Length)
+                        length = Math.Max(length, blockSize - 1);
+                    Array.Resize(ref decryptBin, length);
 
                     retVal.AddRange(decryptBin);                    
                 }

@@ -136,6 +136,11 @@ namespace Galberel.Fiscal.Primjer
                     {
                         MessageBox.Show(ex.Message);
                     }
+                    finally
+                    {
+                        // zatvoriti konekciju (i njen reader) i kada citanje pukne
+                        konekcija.Close();
+                    }
                 }
             }
 
@@ -198,6 +203,11 @@ namespace Galberel.Fiscal.Primjer
                     catch (Exception ex)
                     {
                         MessageBox.Show(ex.Message);
+                    }
+                    finally
+                    {
+                        // zatvoriti konekciju (i njen reader) i kada citanje pukne
+                        konekcija.Close();
                     }
                 }
             }
@@ -317,6 +327,11 @@ namespace Galberel.Fiscal.Primjer
                     {
                         MessageBox.Show(ex.Message);
                     }
+                    finally
+                    {
+                        // zatvoriti konekciju (i njen reader) i kada citanje pukne
+                        konekcija.Close();
+                    }
                 }
             }
 
@@ -413,6 +428,11 @@ namespace Galberel.Fiscal.Primjer
                     {
                         MessageBox.Show(ex.Message);
                     }
+                    finally
+                    {
+                        // zatvoriti konekciju (i njen reader) i kada citanje pukne
+                        konekcija.Close();
+                    }
                 }
             }
 
@@ -504,6 +524,11 @@ namespace Galberel.Fiscal.Primjer
                     {
                         MessageBox.Show(ex.Message);
                     }
+                    finally
+                    {
+                        // zatvoriti konekciju (i njen reader) i kada citanje pukne
+                        konekcija.Close();
+                    }
                 }
             }
 
@@ -591,6 +616,11 @@ namespace Galberel.Fiscal.Primjer
                     catch (Exception ex)
                     {
                         MessageBox.Show(ex.Message);
+                    }
+                    finally
+                    {
+                        // zatvoriti konekciju (i njen reader) i kada citanje pukne
+                        konekcija.Close();
                     }
                 }
             }

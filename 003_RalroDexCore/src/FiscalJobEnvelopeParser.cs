@@ -9,12 +9,11 @@ public static class FiscalJobEnvelopeParser
 {
     public static FiscalJobEnvelope Parse(string payloadJson)
     {
-        // A byte-order mark is stripped only after leading whitespace, so whitespace placed after
-        // the mark is left in place and the first-character check below then fails.
+        // Leading whitespace is trimmed on both sides of a byte-order mark.
         var t = payloadJson.AsSpan().TrimStart();
         if (t.Length > 0 && t[0] == '\uFEFF')
         {
-            t = t[1..];
+            t = t[1..].TrimStart();
         }
 
         var s = t.ToString();

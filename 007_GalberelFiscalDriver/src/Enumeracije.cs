@@ -35,7 +35,8 @@ namespace Galberel.Fiscal.Driver
         PovrationNovca,
         OsnovneInformacije,
         UpisiNaDisplej,
-        NapustiFiskalniPrinter
+        NapustiFiskalniPrinter,
+        PromjeniRezimRada
     }
 
     /// <summary>

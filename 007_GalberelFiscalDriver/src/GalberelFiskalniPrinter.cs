@@ -51,6 +51,8 @@ namespace Galberel.Fiscal.Driver
            Zahtjev lZahtjev = new Zahtjev();
            if (this.BrojZahtjeva == "0")
                lZahtjev.BrojZahtjeva = new Random().Next(999999).ToString();
+           else
+               lZahtjev.BrojZahtjeva = this.BrojZahtjeva;
            lZahtjev.VrstaZahtjeva = VrsteZahtjeva.StampajDuplikatFiskalnogRacuna;
            lZahtjev.AddParametar("BrojRacuna", brojRacuna.ToString());
            return PostZahtjev(lZahtjev, "StampatiDuplikatFiskalnogRacuna");
@@ -66,6 +68,8 @@ namespace Galberel.Fiscal.Driver
            Zahtjev lZahtjev = new Zahtjev();
            if (this.BrojZahtjeva == "0")
                lZahtjev.BrojZahtjeva = new Random().Next(999999).ToString();
+           else
+               lZahtjev.BrojZahtjeva = this.BrojZahtjeva;
            lZahtjev.VrstaZahtjeva = VrsteZahtjeva.StampajDuplikatReklamiranogRacuna;
            lZahtjev.AddParametar("BrojRacuna", brojRacuna.ToString());
            return PostZahtjev(lZahtjev, "StampatiDuplikatReklamiranogRacuna");
@@ -80,6 +84,8 @@ namespace Galberel.Fiscal.Driver
            Zahtjev lZahtjev = new Zahtjev();
            if (this.BrojZahtjeva == "0")
                lZahtjev.BrojZahtjeva = new Random().Next(999999).ToString();
+           else
+               lZahtjev.BrojZahtjeva = this.BrojZahtjeva;
            lZahtjev.VrstaZahtjeva = VrsteZahtjeva.StampajDuplikatFiskalnogRacuna;
            return PostZahtjev(lZahtjev, "StampatiPresjekStanja");
        }
@@ -93,6 +99,8 @@ namespace Galberel.Fiscal.Driver
            Zahtjev lZahtjev = new Zahtjev();
            if (this.BrojZahtjeva == "0")
                lZahtjev.BrojZahtjeva = new Random().Next(999999).ToString();
+           else
+               lZahtjev.BrojZahtjeva = this.BrojZahtjeva;
            lZahtjev.VrstaZahtjeva = VrsteZahtjeva.StampajDuplikatPresjekaStanja;
            return PostZahtjev(lZahtjev, "StampatiDuplikatPresjekaStanja");
        }
@@ -106,6 +114,8 @@ namespace Galberel.Fiscal.Driver
            Zahtjev lZahtjev = new Zahtjev();
            if (this.BrojZahtjeva == "0")
                lZahtjev.BrojZahtjeva = new Random().Next(999999).ToString();
+           else
+               lZahtjev.BrojZahtjeva = this.BrojZahtjeva;
            lZahtjev.VrstaZahtjeva = VrsteZahtjeva.StampajDuplikatReklamiranogRacuna;
            return PostZahtjev(lZahtjev, "StampatiDnevniIzvjestaj");
        }
@@ -120,6 +130,8 @@ namespace Galberel.Fiscal.Driver
            Zahtjev lZahtjev = new Zahtjev();
            if (this.BrojZahtjeva == "0")
                lZahtjev.BrojZahtjeva = new Random().Next(999999).ToString();
+           else
+               lZahtjev.BrojZahtjeva = this.BrojZahtjeva;
            lZahtjev.VrstaZahtjeva = VrsteZahtjeva.PovrationNovca;
            lZahtjev.AddParametar("BrojDnevnogIzvjestaja", BrojDnevnogIzvjestaja.ToString());
            return PostZahtjev(lZahtjev, "StampatiDuplikatDnevnogIzvjestaja");
@@ -136,6 +148,8 @@ namespace Galberel.Fiscal.Driver
            Zahtjev lZahtjev = new Zahtjev();
            if (this.BrojZahtjeva == "0")
                lZahtjev.BrojZahtjeva = new Random().Next(999999).ToString();
+           else
+               lZahtjev.BrojZahtjeva = this.BrojZahtjeva;
            lZahtjev.VrstaZahtjeva = VrsteZahtjeva.StampajPeriodicniIzvjestaj;
            lZahtjev.AddParametar("odDatuma", odDatuma.ToString());
            lZahtjev.AddParametar("doDatuma", doDatuma.ToString());
@@ -151,6 +165,8 @@ namespace Galberel.Fiscal.Driver
            Zahtjev lZahtjev = new Zahtjev();
            if (this.BrojZahtjeva == "0")
                lZahtjev.BrojZahtjeva = new Random().Next(999999).ToString();
+           else
+               lZahtjev.BrojZahtjeva = this.BrojZahtjeva;
            lZahtjev.VrstaZahtjeva = VrsteZahtjeva.StampajDuplikatPeriodicnogIzvjestaja;
            return PostZahtjev(lZahtjev, "StampatiDuplikatPeriodicnogIzvjestaja");
        }
@@ -165,6 +181,8 @@ namespace Galberel.Fiscal.Driver
            Zahtjev lZahtjev = new Zahtjev();
            if (this.BrojZahtjeva == "0")
                lZahtjev.BrojZahtjeva = new Random().Next(999999).ToString();
+           else
+               lZahtjev.BrojZahtjeva = this.BrojZahtjeva;
          
            lZahtjev.VrstaZahtjeva = VrsteZahtjeva.StampajDuplikatPresjekaStanja;
            lZahtjev.AddParametar("Text",dokument);
@@ -297,7 +315,10 @@ namespace Galberel.Fiscal.Driver
             Zahtjev lZahtjev = new Zahtjev();
             if (this.BrojZahtjeva == "0")
                 lZahtjev.BrojZahtjeva = new Random().Next(999999).ToString();
-            lZahtjev.VrstaZahtjeva = VrsteZahtjeva.BrisiStavkuRacuna;
+            else
+                lZahtjev.BrojZahtjeva = this.BrojZahtjeva;
+            lZahtjev.VrstaZahtjeva = VrsteZahtjeva.PromjeniRezimRada;
+            lZahtjev.AddParametar("RezimRada", NoviRezim.ToString());
             KasaOdgovor lOdgovor = PostZahtjev(lZahtjev, "PromjeniRezimRada");
             if (lOdgovor.VrstaOdgovora == VrsteOdgovora.OK)
             {
@@ -374,6 +395,9 @@ namespace Galberel.Fiscal.Driver
             }
             else
             {
+                if (_racun == null)
+                    _racun = new Racun();
+                _racun.Kupac = lKupac;
                 KasaOdgovor lOdgovor = new KasaOdgovor();
                 lOdgovor.VrstaOdgovora = VrsteOdgovora.OK;
                 return lOdgovor;
@@ -435,6 +459,8 @@ namespace Galberel.Fiscal.Driver
             }
             else
             {
+                if (_racun == null)
+                    _racun = new Racun();
                 _racun.DodajVrstuPlacanja(placanje, iznos);
                 if (iznos == 0)
                 {
@@ -832,6 +858,8 @@ namespace Galberel.Fiscal.Driver
             Zahtjev lZahtjev = new Zahtjev();
             if (this.BrojZahtjeva == "0")
                 lZahtjev.BrojZahtjeva = new Random().Next(999999).ToString();
+            else
+                lZahtjev.BrojZahtjeva = this.BrojZahtjeva;
             lZahtjev.VrstaZahtjeva = VrsteZahtjeva.UpisiNaDisplej;
             lZahtjev.AddParametar("linija1", linija1);
             lZahtjev.AddParametar("linija2", linija2);

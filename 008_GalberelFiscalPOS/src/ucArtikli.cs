@@ -76,7 +76,7 @@ namespace Galberel.Fiscal.POS
 					pgMain.Maximum = Convert.ToInt32(txtDo.Text);
 					_list.Clear();
 					bind.ResetBindings(false);
-					while (sifra >= Convert.ToInt32(txtOd.Text) && sifra <= Convert.ToInt32(txtDo.Text) && readArtikli)
+					while (sifra >= pgMain.Minimum && sifra <= pgMain.Maximum && readArtikli)
 					{
 						pgMain.Value = sifra;
 						Artikal art = _printer.CitajArtikal(sifra);
@@ -162,6 +162,8 @@ namespace Galberel.Fiscal.POS
             if (MessageBox.Show("Izbrisati artikle?", "UPOZORENJE", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes)
             {
                 ForAllRowsDo(new RowFunction(DeleteRowItem), "Artikli izbrisani.");
+                _list.RemoveAll(a => a.Naziv == "");
+                bind.ResetBindings(false);
             }
         }
 

@@ -62,7 +62,8 @@ namespace Galberel.Fiscal.POS
                 {
                     btnReadFromFP.Text = "Zaustavi èitanje";
                     Application.DoEvents();
-                    int sifra = Convert.ToInt32(txtOd.Text);
+                    int sifra;
+                    Int32.TryParse(txtOd.Text, out sifra);
                     this.readArtikli = true;
                     pgMain.Minimum = 0;
                     pgMain.Maximum = 0;
@@ -70,15 +71,29 @@ namespace Galberel.Fiscal.POS
 
                     BinaryFormatter serializer = new BinaryFormatter();
                     serializer.Binder = new KupciBinder();
-                    FileStream fs = new FileStream("klijenti.dat", FileMode.Open);
-                    fs.Seek(0, SeekOrigin.Begin);
-                    KupciLista kupci = ((KupciLista)(serializer.Deserialize(fs)));
-                    fs.Close();
+                    KupciLista kupci = null;
+                    FileStream fs = null;
+                    try
+                    {
+                        fs = new FileStream("klijenti.dat", FileMode.Open);
+                        fs.Seek(0, SeekOrigin.Begin);
+                        kupci = ((KupciLista)(serializer.Deserialize(fs)));
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message);
+                    }
+                    finally
+                    {
+                        if (fs != null)
+                            fs.Close();
+                    }
 
                     if (kupci != null)
                     {
                         foreach (Kupac kupac in kupci.Kupci)
                         {
+                            if (!this.readArtikli) break;
                             _list.Add(kupac);
                             bind.ResetBindings(false);
                             Application.DoEvents();

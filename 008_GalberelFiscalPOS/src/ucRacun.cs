@@ -112,10 +112,23 @@ namespace Galberel.Fiscal.POS
             if (e.KeyChar == 13)
             {
                 var Formater = new BinaryFormatter();
-                var Reader = new FileStream("klijenti.dat", FileMode.Open);
-                Reader.Seek(0, SeekOrigin.Begin);
-                var Lista = (KupciLista) Formater.Deserialize(Reader);
-                Reader.Close();
+                KupciLista Lista = null;
+                FileStream Reader = null;
+                try
+                {
+                    Reader = new FileStream("klijenti.dat", FileMode.Open);
+                    Reader.Seek(0, SeekOrigin.Begin);
+                    Lista = (KupciLista) Formater.Deserialize(Reader);
+                }
+                catch (Exception ex)
+                {
+                    MessageBox.Show(ex.Message, "GREŠKA", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                }
+                finally
+                {
+                    if (Reader != null)
+                        Reader.Close();
+                }
                 if (Lista != null)
                 {
                     foreach (Kupac kupac in Lista.Kupci)
@@ -150,10 +163,18 @@ namespace Galberel.Fiscal.POS
                     stavka.Sifra = txtSifra.Text;
                     stavka.Naziv = txtNaziv.Text;
                     stavka.JM = txtJM.Text;
-                    stavka.Cijena = Convert.ToDouble(txtCijena.Text);
-                    stavka.Kolicina = Convert.ToDouble(txtKolicina.Text);
-                    stavka.Rabat = Convert.ToDouble(txtRabat.Text);
-                    stavka.Stopa = (VrstePoreskihStopa) Convert.ToInt16(txtStopa.Text);
+                    try
+                    {
+                        stavka.Cijena = Convert.ToDouble(txtCijena.Text);
+                        stavka.Kolicina = Convert.ToDouble(txtKolicina.Text);
+                        stavka.Rabat = Convert.ToDouble(txtRabat.Text);
+                        stavka.Stopa = (VrstePoreskihStopa) Convert.ToInt16(txtStopa.Text);
+                    }
+                    catch (FormatException ex)
+                    {
+                        MessageBox.Show(ex.Message, "GREŠKA", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                        return;
+                    }
                     stavka.Iznos = Math.Round(stavka.Cijena*stavka.Kolicina*(1 - stavka.Rabat/100), 2);
 
                     _printer.UpisiNaDisplej2(txtNaziv.Text,
@@ -271,7 +292,7 @@ namespace Galberel.Fiscal.POS
             }
             else
             {
-                if (odg.Odgovori.Count > 1)
+                if (odg.Odgovori.Count > 0)
                 {
                     MessageBox.Show(odg.Odgovori[0].Naziv, odg.Odgovori[0].Vrijednost.ToString(), MessageBoxButtons.OK,
                                     MessageBoxIcon.Stop);
@@ -337,21 +358,29 @@ namespace Galberel.Fiscal.POS
 
             if (odgovor.VrstaOdgovora == VrsteOdgovora.OK)
             {
-                if (chkGotovina.Checked)
+                try
                 {
-                    r.DodajVrstuPlacanja(VrstePlacanja.Gotovina, Convert.ToDouble(txtGotovina.Text));
+                    if (chkGotovina.Checked)
+                    {
+                        r.DodajVrstuPlacanja(VrstePlacanja.Gotovina, Convert.ToDouble(txtGotovina.Text));
+                    }
+                    if (chkVirman.Checked)
+                    {
+                        r.DodajVrstuPlacanja(VrstePlacanja.Virman, Convert.ToDouble(txtVirman.Text));
+                    }
+                    if (chkCek.Checked)
+                    {
+                        r.DodajVrstuPlacanja(VrstePlacanja.Cek, Convert.ToDouble(txtCek.Text));
+                    }
+                    if (chkKartica.Checked)
+                    {
+                        r.DodajVrstuPlacanja(VrstePlacanja.KreditnomKarticom, Convert.ToDouble(txtKartica.Text));
+                    }
                 }
-                if (chkVirman.Checked)
+                catch (FormatException ex)
                 {
-                    r.DodajVrstuPlacanja(VrstePlacanja.Virman, Convert.ToDouble(txtVirman.Text));
-                }
-                if (chkCek.Checked)
-                {
-                    r.DodajVrstuPlacanja(VrstePlacanja.Cek, Convert.ToDouble(txtCek.Text));
-                }
-                if (chkKartica.Checked)
-                {
-                    r.DodajVrstuPlacanja(VrstePlacanja.KreditnomKarticom, Convert.ToDouble(txtKartica.Text));
+                    MessageBox.Show(ex.Message, "GREŠKA", MessageBoxButtons.OK, MessageBoxIcon.Stop);
+                    return;
                 }
 
                 if (rbFiskalni.Checked)

@@ -33,6 +33,7 @@ namespace Galberel.Fiscal.Update
 
                 //replace root files with /update files
                 string[] updateFiles = Directory.GetFiles(_updateDir);
+                bool allCopied = true;
                 foreach (string updateFile in updateFiles)
                 {
                     string updateFileName = Path.GetFileName(updateFile);
@@ -45,11 +46,15 @@ namespace Galberel.Fiscal.Update
                     catch (Exception ex)
                     {//something went wrong while trying to overwrite the file. the process is still running, check out other instances and kill them.
                         Console.WriteLine(ex.Message);
+                        allCopied = false;
                         // Pauses on each failed file so the message stays visible; the loop then
-                        // carries on with the next file.
+                        // carries on with the next file, and /update is kept for the next run.
                         Console.ReadKey();
                     }
                 }
+
+                 if (!allCopied)
+                     return;
 
                  //delete /update directory
                  Directory.Delete(_updateDir, true);

@@ -95,7 +95,8 @@ sealed class FiscalDevice(Dictionary<string, string> operators, string ibfm, str
         "inicijalizacija" or "inicijalizacija2" =>
             operators.TryGetValue(Text(request, "BrojOperatora"), out var lozinka) && lozinka == Text(request, "Lozinka")
                 ? Ok() : Greska("ERROR_FISCAL_PASSWORD"),
-        "napustifiskalniprinter" or "promjenirezimrada" => Ok(),
+        "napustifiskalniprinter" => Ok(),
+        "promjenirezimrada" => Parametar(request, "RezimRada") is var rezim && rezim != "" ? Ok(("RezimRada", rezim)) : Greska("ERROR_FISCAL_INVALID"),
         "resetzahtjevanaserveru" or "prekiniracun" => Zatvori(),
         "ping" => Ok(("IBFM4", ibfm), ("FM6", fm6)),
         "osnovneinformacije" => Ok(new[] { ("IBFM", ibfm), ("FM6", fm6), ("FabrickiBroj", fabricki) }.Where(a => a.Item2 != "").ToArray()),

@@ -22,6 +22,8 @@ namespace Galberel.Tests
             _printer.DodajStavkuRacuna("11", "Mlijeko", "l", VrstePoreskihStopa.E_Opca_poreska_stopa_PDV, 2.2, 1, 0);
             _printer.DodajStavkuRacuna("12", "Sir", "kg", VrstePoreskihStopa.E_Opca_poreska_stopa_PDV, 10, 0.5, 10);
             _printer.BrisiStavkuRacuna("11", "Mlijeko", "l", VrstePoreskihStopa.E_Opca_poreska_stopa_PDV, 2.2, 1, 0);
+            _printer.DodajKupca("4200000000001", "Firma d.o.o.", "Ulica 1", "71000", "Sarajevo");
+            Assert.Equal("4200000000001", MessageBoxes.Field<Racun>(_printer, "_racun").Kupac.IDbroj);
 
             KasaOdgovor odgovor = _printer.DodajVrstuPlacanja(VrstePlacanja.Gotovina, 0);
 
@@ -73,6 +75,12 @@ namespace Galberel.Tests
 
             Assert.Null(_printer.CitajArtikal(501).Naziv);
             Assert.Empty(_printer.CitajArtikle(500, 510).Artikli);
+        }
+
+        [Fact]
+        public void WorkModeChangeSendsTheMode()
+        {
+            Assert.True(_printer.PromjeniRezimRada(RezimRada.StampaIRadSaBazom));
         }
 
         [Fact]

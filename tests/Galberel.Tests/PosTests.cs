@@ -121,10 +121,17 @@ namespace Galberel.Tests
         [Fact]
         public void ClientsAreSavedToFileAndLoadedBack()
         {
+            var klijenti = Open<ucKlijenti>("Klijenti");
+            Field<TextBox>(klijenti, "txtOd").Text = "";
+            Click(klijenti, "btnReadFromFP");
+            Assert.Contains("klijenti.dat", _messages.Last());
+            Assert.DoesNotContain("Zaustavi", Field<Button>(klijenti, "btnReadFromFP").Text);
+
             SaveClient();
             Assert.True(File.Exists("klijenti.dat"));
 
-            var klijenti = Open<ucKlijenti>("Klijenti");
+            klijenti = Open<ucKlijenti>("Klijenti");
+            Field<TextBox>(klijenti, "txtOd").Text = "";
             Click(klijenti, "btnReadFromFP");
 
             DataGridViewRow row = Field<DataGridView>(klijenti, "dgMain").Rows[0];
@@ -160,8 +167,17 @@ namespace Galberel.Tests
             Field<TextBox>(racun, "txtRabat").Text = "0";
             Enter(racun, "txtKolicina", "2");
             Sell(racun, "322", "3", "50");
+            Enter(racun, "txtSifra", "322");
+            Field<TextBox>(racun, "txtCijena").Text = "4 KM";
+            Enter(racun, "txtKolicina", "1");
+            Assert.Single(_messages);
 
             Assert.Equal("11", Field<Label>(racun, "lblIznos").Text);
+            Assert.Equal(2, Field<BindingSource>(racun, "_bind").Count);
+
+            Enter(racun, "txtKupacIBK", "4200000000001");
+            Assert.Contains("klijenti.dat", _messages.Last());
+            Field<TextBox>(racun, "txtKupacIBK").Text = "";
 
             Click(racun, "btnStampajRacun");
 

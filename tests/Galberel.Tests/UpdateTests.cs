@@ -27,11 +27,13 @@ namespace Galberel.Tests
             var info = new ProcessStartInfo("mono", "Galberel.Fiscal.Update.exe")
             {
                 WorkingDirectory = _dir,
-                UseShellExecute = false
+                UseShellExecute = false,
+                RedirectStandardInput = true
             };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
             using (var process = Process.Start(info))
             {
+                process.StandardInput.Close();
                 Assert.True(process.WaitForExit(30000));
             }
         }
@@ -49,6 +51,20 @@ namespace Galberel.Tests
             Assert.Equal("new", File.ReadAllText(Path.Combine(_dir, "app.txt")));
             Assert.Equal("added", File.ReadAllText(Path.Combine(_dir, "added.txt")));
             Assert.False(Directory.Exists(update));
+        }
+
+        [Fact]
+        public void KeepsUpdateFolderWhenAFileCannotBeCopied()
+        {
+            string update = Path.Combine(_dir, "update");
+            Directory.CreateDirectory(update);
+            File.WriteAllText(Path.Combine(update, "app.txt"), "new");
+            File.Delete(Path.Combine(_dir, "app.txt"));
+            Process.Start("ln", "-s missing/app.txt " + Path.Combine(_dir, "app.txt")).WaitForExit();
+
+            RunUpdater();
+
+            Assert.Equal("new", File.ReadAllText(Path.Combine(update, "app.txt")));
         }
 
         [Fact]

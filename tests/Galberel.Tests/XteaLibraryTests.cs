@@ -44,6 +44,12 @@ namespace Galberel.Tests
 
             Assert.Equal((plain.Length + 6) / 7 * 8, crypted.Length);
             Assert.Equal(plain, _xtea.DecryptInBlocks(crypted, Key));
+
+            byte[] binary = { 1, 0, 2, 3, 4, 5, 0, 6, 7, 0, 8, 9 };
+            Assert.Equal(binary, _xtea.DecryptInBlocks(_xtea.CryptInBlocks(binary, Key), Key));
+
+            byte[] sixteen = Encoding.ASCII.GetBytes("0123456789ABCDEF");
+            Assert.Equal(sixteen, _xtea.DecryptInBlocks(_xtea.CryptInBlocks(sixteen, Key, 8), Key));
         }
 
         [Fact]

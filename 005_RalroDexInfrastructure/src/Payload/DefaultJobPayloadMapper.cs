@@ -15,9 +15,8 @@ public sealed class DefaultJobPayloadMapper : IJobPayloadMapper
     /// </summary>
     public string BuildRacunZahtjevXml(string payloadJson)
     {
-        // Leading whitespace is trimmed before the BOM check, so a BOM placed after whitespace is
-        // not removed.
-        var trimmed = StripBom(payloadJson.AsSpan().TrimStart()).ToString();
+        // Leading whitespace is trimmed on both sides of a byte-order mark.
+        var trimmed = StripBom(payloadJson.AsSpan().TrimStart()).TrimStart().ToString();
         if (trimmed.Length > 0 && (trimmed[0] == '{' || trimmed[0] == '['))
         {
             // Input starting with '[' also takes the JSON path, where property lookup on a

@@ -12,31 +12,31 @@ namespace Galberel.Fiscal.Driver.Interfaces
         private string jib;
         private string pdv;
 
-        private string Naziv
+        public string Naziv
         {
             get { return naziv; }
             set { naziv = value; }
         }
 
-        private string NazivObjekta
+        public string NazivObjekta
         {
             get { return nazivObjekta; }
             set { nazivObjekta = value; }
         }
 
-        private string Adresa
+        public string Adresa
         {
             get { return adresa; }
             set { adresa = value; }
         }
 
-        private string JIB
+        public string JIB
         {
             get { return jib; }
             set { jib = value; }
         }
 
-        private string PDV
+        public string PDV
         {
             get { return pdv; }
             set { pdv = value; }
