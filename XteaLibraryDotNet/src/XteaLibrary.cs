@@ -44,15 +44,14 @@ namespace XteaLibraryDotNet
         
         public int XteaCrypt(byte[] input, int inputSize, byte[] output, int outputSize, string key)
         {
-            byte[] key2 = ASCIIEncoding.ASCII.GetBytes(key);
-            return xtea_crypt(input, inputSize, output, outputSize, key2, 1);
+            byte[] keyBytes = Encoding.ASCII.GetBytes(key);
+            return xtea_crypt(input, inputSize, output, outputSize, keyBytes, 1);
         }
         
         public int XteaDecrypt(byte[] input, int inputSize, byte[] output, string key)
         {
-            byte[] key2 = ASCIIEncoding.ASCII.GetBytes(key);
-            int outputSize = inputSize;
-            return xtea_crypt(input, inputSize, output, outputSize, key2, 0);
+            byte[] keyBytes = Encoding.ASCII.GetBytes(key);
+            return xtea_crypt(input, inputSize, output, inputSize, keyBytes, 0);
         }
         
         public string XteaCrypt(string input, string key)
@@ -60,11 +59,11 @@ namespace XteaLibraryDotNet
             int cryptedSize = this.getCryptedSizePlusByte(input.Length);
             int sizeBase64 = this.getBase64Size(cryptedSize);
             
-            byte[] key2 = ASCIIEncoding.ASCII.GetBytes(key);
+            byte[] keyBytes = Encoding.ASCII.GetBytes(key);
 
-            byte[] input2 = Encoding.ASCII.GetBytes(input);
+            byte[] inputBytes = Encoding.ASCII.GetBytes(input);
             byte[] cryptedBin = new byte[cryptedSize];
-            xtea_crypt(input2, input.Length, cryptedBin, cryptedSize, key2, 1);
+            xtea_crypt(inputBytes, input.Length, cryptedBin, cryptedSize, keyBytes, 1);
             
             byte[] base64 = new byte[sizeBase64];
             base64_encode(cryptedBin, base64, cryptedSize, 0);
@@ -86,15 +85,15 @@ namespace XteaLibraryDotNet
             int cryptedSize = this.getCryptedSizePlusByte(input.Length);
             int plainSize = this.getPlainSize(cryptedSize);
             
-            byte[] key2 = ASCIIEncoding.ASCII.GetBytes(key);
+            byte[] keyBytes = Encoding.ASCII.GetBytes(key);
             
-            byte[] input2 = Encoding.ASCII.GetBytes(input);
+            byte[] inputBytes = Encoding.ASCII.GetBytes(input);
             byte[] cryptedBin = new byte[plainSize];
             
-            base64_decode(input2, cryptedBin, input2.Length);
+            base64_decode(inputBytes, cryptedBin, inputBytes.Length);
 
             byte[] plainBin = new byte[plainSize];
-            xtea_crypt(cryptedBin, plainSize, plainBin, plainSize, key2, 0);
+            xtea_crypt(cryptedBin, plainSize, plainBin, plainSize, keyBytes, 0);
             
             string plain = Encoding.ASCII.GetString(plainBin);
             
@@ -115,7 +114,7 @@ namespace XteaLibraryDotNet
             
             var cp852 = Encoding.GetEncoding(852); // Central European (DOS) code page required for XTEA crypting/decrypting
             
-            byte[] key2 = cp852.GetBytes(key);    
+            byte[] keyBytes = cp852.GetBytes(key);    
             byte[] cryptedBin = cp852.GetBytes(input);
             if (cryptedBin.Length < size)
             {
@@ -123,7 +122,7 @@ namespace XteaLibraryDotNet
             }
             byte[] plainBin = new byte[size];
             
-            xtea_crypt(cryptedBin, size, plainBin, size, key2, 0);
+            xtea_crypt(cryptedBin, size, plainBin, size, keyBytes, 0);
             string plain = cp852.GetString(plainBin);
 
             try
@@ -160,22 +159,21 @@ namespace XteaLibraryDotNet
         public byte[] CryptInBlocks(byte[] input, string cryptKey, int blockSize = 7)
         {
             List<byte> retVal = new List<byte>();
-            System.IO.MemoryStream inputStream = new System.IO.MemoryStream(input);
+            MemoryStream inputStream = new MemoryStream(input);
             
             int inputLen = blockSize;
             
-            for (int i = 0; inputLen == blockSize; i += blockSize)
+            while (inputLen == blockSize)
             {
                 byte[] inputBlock = new byte[blockSize];
 
                 inputLen = inputStream.Read(inputBlock, 0, blockSize);
                 if (inputLen != 0)
                 {
-                    XteaLibrary xteaLibrary = new XteaLibrary();
-                    int cryptedSize = XteaLibrary.GetCryptedSize(blockSize);
+                    int cryptedSize = GetCryptedSize(blockSize);
                     byte[] cryptedBin = new byte[cryptedSize];
             
-                    int result = xteaLibrary.XteaCrypt(inputBlock, blockSize, cryptedBin, cryptedSize, cryptKey);
+                    XteaCrypt(inputBlock, blockSize, cryptedBin, cryptedSize, cryptKey);
                     retVal.AddRange(cryptedBin);                    
                 }
             }
@@ -185,22 +183,20 @@ namespace XteaLibraryDotNet
         public byte[] DecryptInBlocks(byte[] input, string cryptKey, int blockSize = 8)
         {
             List<byte> retVal = new List<byte>();
-            System.IO.MemoryStream inputStream = new System.IO.MemoryStream(input);
+            MemoryStream inputStream = new MemoryStream(input);
             
             int inputLen = blockSize;
             
-            for (int i = 0; inputLen == blockSize; i += blockSize)
+            while (inputLen == blockSize)
             {
                 byte[] inputBlock = new byte[blockSize];
 
                 inputLen = inputStream.Read(inputBlock, 0, blockSize);
                 if (inputLen != 0)
                 {
-                    XteaLibrary xteaLibrary = new XteaLibrary();
-                    
                     byte[] decryptBin = new byte[blockSize];
                     
-                    int result = xteaLibrary.XteaDecrypt(inputBlock, blockSize, decryptBin, cryptKey);
+                    XteaDecrypt(inputBlock, blockSize, decryptBin, cryptKey);
 
                     // Zero bytes at the end of a block are its padding; a block that is not the last
                     // keeps at least the blockSize - 1 bytes that CryptInBlocks put in it.
