@@ -231,9 +231,7 @@ namespace Galberel.Fiscal.Primjer
                 StatusUredjaja status = fiskalniUredjaj.ProvjeriStatusUredjaja();
                 if (status == StatusUredjaja.USPJEH || status == StatusUredjaja.UPOZORENJE)
                 {
-                    ArtikalList sviArtikli = new ArtikalList();
-                    // The returned list replaces the empty one created on the line above.
-                    sviArtikli = fiskalniUredjaj.CitajSveArtikle();
+                    ArtikalList sviArtikli = fiskalniUredjaj.CitajSveArtikle();
                     // ispis imena artikla kao test !
                     for (int i = 0; i < sviArtikli.Ukupno; i++)
                     {
@@ -261,8 +259,7 @@ namespace Galberel.Fiscal.Primjer
                 StatusUredjaja status = fiskalniUredjaj.ProvjeriStatusUredjaja();
                 if (status == StatusUredjaja.USPJEH || status == StatusUredjaja.UPOZORENJE)
                 {
-                    KupacList sviKupci = new KupacList();
-                    sviKupci = fiskalniUredjaj.CitajSveKupce();
+                    KupacList sviKupci = fiskalniUredjaj.CitajSveKupce();
                     // ispis svih kupaca iz liste kupaca, kao test !
                     for (int i = 0; i < sviKupci.Ukupno; i++)
                     {
