@@ -10,13 +10,13 @@ public static class FiscalJobEnvelopeParser
     public static FiscalJobEnvelope Parse(string payloadJson)
     {
         // Leading whitespace is trimmed on both sides of a byte-order mark.
-        var t = payloadJson.AsSpan().TrimStart();
-        if (t.Length > 0 && t[0] == '\uFEFF')
+        var trimmed = payloadJson.AsSpan().TrimStart();
+        if (trimmed.Length > 0 && trimmed[0] == '\uFEFF')
         {
-            t = t[1..].TrimStart();
+            trimmed = trimmed[1..].TrimStart();
         }
 
-        var s = t.ToString();
+        var s = trimmed.ToString();
 
         // Anything that does not open like a JSON object or array is treated as raw XML. Only a
         // RacunZahtjev document is accepted, and it always becomes fiscalize_receipt.
@@ -40,16 +40,15 @@ public static class FiscalJobEnvelopeParser
         var root = doc.RootElement;
 
         string? command = null;
-        if (root.TryGetProperty("command", out var cEl) && cEl.ValueKind == JsonValueKind.String)
+        if (root.TryGetProperty("command", out var commandEl) && commandEl.ValueKind == JsonValueKind.String)
         {
-            command = cEl.GetString();
+            command = commandEl.GetString();
         }
 
         var cmdPayload = "{}";
-        JsonElement cmdEl = default;
         // command_payload counts only when it is a JSON object. A string or array falls back to
         // "{}", and the XML is then not looked up inside it.
-        var hasCmd = root.TryGetProperty("command_payload", out cmdEl) && cmdEl.ValueKind == JsonValueKind.Object;
+        var hasCmd = root.TryGetProperty("command_payload", out var cmdEl) && cmdEl.ValueKind == JsonValueKind.Object;
         if (hasCmd)
         {
             cmdPayload = cmdEl.GetRawText();

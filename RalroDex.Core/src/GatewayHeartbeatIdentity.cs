@@ -50,28 +50,28 @@ public static class GatewayHeartbeatIdentity
 
         // A partial read can only be completed when a factory id was enrolled, since Ping supplies
         // no factory id.
-        var f = settings.EnrolledFactoryId?.Trim() ?? "";
-        if (string.IsNullOrWhiteSpace(f))
+        var factoryId = settings.EnrolledFactoryId?.Trim() ?? "";
+        if (string.IsNullOrWhiteSpace(factoryId))
         {
             return null;
         }
 
-        var e = settings.EnrolledIbfm?.Trim() ?? "";
-        var fm = settings.EnrolledFmSignature?.Trim() ?? "";
+        var ibfm = settings.EnrolledIbfm?.Trim() ?? "";
+        var fmSignature = settings.EnrolledFmSignature?.Trim() ?? "";
         // A blank enrolled IBFM or signature skips that check. With only a factory id enrolled,
         // any live Ping pair is accepted.
-        if (!string.IsNullOrWhiteSpace(e) && !string.Equals(p.Ibfm, e, StringComparison.Ordinal))
+        if (!string.IsNullOrWhiteSpace(ibfm) && !string.Equals(p.Ibfm, ibfm, StringComparison.Ordinal))
         {
             return null;
         }
 
-        if (!string.IsNullOrWhiteSpace(fm) && !string.Equals(p.FmSignature, fm, StringComparison.Ordinal))
+        if (!string.IsNullOrWhiteSpace(fmSignature) && !string.Equals(p.FmSignature, fmSignature, StringComparison.Ordinal))
         {
             return null;
         }
 
         // Live Ping tokens are combined with the stored factory id. For example, live "A"/"S" with
         // enrolled factory "F" gives ("A","S","F").
-        return new FiscalHardwareIdentity(p.Ibfm, p.FmSignature, f);
+        return new FiscalHardwareIdentity(p.Ibfm, p.FmSignature, factoryId);
     }
 }
