@@ -21,7 +21,7 @@ public sealed class AlsaNorDeviceClient : IAlbeLorClient
 
     public async Task<DeviceHealthOutcome> GetStatusAsync(CancellationToken cancellationToken = default)
     {
-        var (reply, error) = await PostAsync("ProvjeriStatusUredjaja", new XElement("Zahtjev").ToString(), cancellationToken);
+        var (_, error) = await PostAsync("ProvjeriStatusUredjaja", new XElement("Zahtjev").ToString(), cancellationToken);
         return error is null
             ? new DeviceHealthOutcome.Ok()
             : new DeviceHealthOutcome.Error { DeviceError = error };

@@ -72,7 +72,7 @@ public static class DeviceErrorMapper
     {
         return new DeviceError
         {
-            Category = retryable ? "Network" : "Network",
+            Category = "Network",
             Code = "HTTP_ERROR",
             Message = message,
             Retryable = retryable
