@@ -14,7 +14,7 @@ public class GatewayTests : IClassFixture<FiscalServerFixture>
             {"dalvetecApiBaseUrl":"http://127.0.0.1:8097","tfsPort":{{FiscalServerFixture.Port}},"fetchIntervalSeconds":1,"workerPollIntervalMs":100,"outboxPollIntervalMs":100}
             """);
         using var dalvetec = DotnetProcess.StandIn("DalvetecApi", "8097 --user ana@example.com:tajna");
-        var gateway = DotnetProcess.Built("010_RalroDexGateway", "RalroDex.Gateway");
+        var gateway = DotnetProcess.Built("RalroDex.Gateway", "RalroDex.Gateway");
         try
         {
             using (var wrongPassword = new DotnetProcess(gateway, "register ana@example.com kriva", root))
