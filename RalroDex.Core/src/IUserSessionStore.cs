@@ -1,6 +1,6 @@
 namespace RalroDex.Core;
 
-/// <summary>Облікові дані адміністратора DALVETEC (не JWT пристрою).</summary>
+/// <summary>DALVETEC administrator credentials (not the device JWT).</summary>
 public interface IUserSessionStore
 {
     /// <summary>

@@ -1,6 +1,6 @@
 namespace RalroDex.Core;
 
-/// <summary>Локальні стани IPS_QUEUE.</summary>
+/// <summary>Local states of IPS_QUEUE.</summary>
 public static class JobStates
 {
     public const string Queued = "Queued";

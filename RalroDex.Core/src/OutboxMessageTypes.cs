@@ -1,6 +1,6 @@
 namespace RalroDex.Core;
 
-/// <summary>Допустимі <c>message_type</c> у IPS_OUTBOX.</summary>
+/// <summary>Allowed <c>message_type</c> values in IPS_OUTBOX.</summary>
 public static class OutboxMessageTypes
 {
     public const string RemoteStart = "RemoteStart";
