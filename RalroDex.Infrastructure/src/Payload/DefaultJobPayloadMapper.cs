@@ -62,14 +62,14 @@ public sealed class DefaultJobPayloadMapper : IJobPayloadMapper
 
             if (root.TryGetProperty("command_payload", out var cmd) && cmd.ValueKind == JsonValueKind.Object)
             {
-                if (cmd.TryGetProperty("xml", out var nested))
+                if (cmd.TryGetProperty("xml", out var nestedXml))
                 {
-                    return nested.GetString() ?? throw new InvalidOperationException("Payload.command_payload.xml is null.");
+                    return nestedXml.GetString() ?? throw new InvalidOperationException("Payload.command_payload.xml is null.");
                 }
 
-                if (cmd.TryGetProperty("racunXml", out var nested2))
+                if (cmd.TryGetProperty("racunXml", out var nestedRacunXml))
                 {
-                    return nested2.GetString() ?? throw new InvalidOperationException("Payload.command_payload.racunXml is null.");
+                    return nestedRacunXml.GetString() ?? throw new InvalidOperationException("Payload.command_payload.racunXml is null.");
                 }
             }
         }

@@ -6,7 +6,7 @@ using RalroDex.Core.Models;
 namespace RalroDex.Infrastructure.Sqlite;
 
 /// <summary>
-/// SQLite-alapú job-tároló; az állapotváltás és az outbox-írás ugyanabban a tranzakcióban történik.
+/// SQLite-backed job store; a state change and its outbox write happen in the same transaction.
 /// </summary>
 public sealed class SqliteJobRepository : IJobRepository
 {
@@ -120,7 +120,7 @@ public sealed class SqliteJobRepository : IJobRepository
         var startKey = Guid.NewGuid().ToString("N");
         // The key depends only on jobId, attempt index and message type. A retried lease gets a
         // new key, while a repair for the same attempt adds its own "repair" marker.
-        var dalvetecKey = RalroDex.Core.DalvetecIdempotencyKey.ForAttempt(jobId, attemptIndex, "RemoteStart");
+        var dalvetecKey = DalvetecIdempotencyKey.ForAttempt(jobId, attemptIndex, OutboxMessageTypes.RemoteStart);
         await using (var oIns = c.CreateCommand())
         {
             oIns.Transaction = tx;
@@ -176,7 +176,7 @@ public sealed class SqliteJobRepository : IJobRepository
         return Convert.ToInt32(await cmd.ExecuteScalarAsync(cancellationToken));
     }
 
-    /// <summary>Lista: állapot nélkül is, legutóbbi <c>UpdatedAt</c> szerint.</summary>
+    /// <summary>List, also without a state, latest <c>UpdatedAt</c> first.</summary>
     public async Task<IReadOnlyList<JobRecord>> ListByStateAsync(
         string deviceId,
         string? state,
@@ -261,30 +261,30 @@ public sealed class SqliteJobRepository : IJobRepository
             await insRes.ExecuteNonQueryAsync(cancellationToken);
         }
 
-        await using (var insRes = c.CreateCommand())
+        await using (var upd = c.CreateCommand())
         {
-            insRes.Transaction = tx;
-            insRes.CommandText = """
+            upd.Transaction = tx;
+            upd.CommandText = """
                 UPDATE jobs SET State = $s, LockedUntil = NULL, LockOwner = NULL, UpdatedAt = $u, LastErrorJson = NULL
                 WHERE JobId = $jid
                 """;
-            insRes.Parameters.AddWithValue("$s", JobStates.Succeeded);
-            insRes.Parameters.AddWithValue("$u", F(utcNow));
-            insRes.Parameters.AddWithValue("$jid", jobId);
-            await insRes.ExecuteNonQueryAsync(cancellationToken);
+            upd.Parameters.AddWithValue("$s", JobStates.Succeeded);
+            upd.Parameters.AddWithValue("$u", F(utcNow));
+            upd.Parameters.AddWithValue("$jid", jobId);
+            await upd.ExecuteNonQueryAsync(cancellationToken);
         }
 
-        await using (var insRes = c.CreateCommand())
+        await using (var ins = c.CreateCommand())
         {
-            insRes.Transaction = tx;
-            insRes.CommandText = """
+            ins.Transaction = tx;
+            ins.CommandText = """
                 INSERT INTO outbox (OutboxId, JobId, Type, PayloadJson, IdempotencyKey, Attempts, NextRunAt, CreatedAt, UpdatedAt)
                 VALUES ($oid, $jid, $typ, $pj, $ik, 0, NULL, $ca, $ua)
                 """;
-            insRes.Parameters.AddWithValue("$oid", Guid.NewGuid().ToString("N"));
-            insRes.Parameters.AddWithValue("$jid", jobId);
-            insRes.Parameters.AddWithValue("$typ", OutboxMessageTypes.RemoteComplete);
-            insRes.Parameters.AddWithValue("$pj", JsonSerializer.Serialize(new RemoteCompletePayload
+            ins.Parameters.AddWithValue("$oid", Guid.NewGuid().ToString("N"));
+            ins.Parameters.AddWithValue("$jid", jobId);
+            ins.Parameters.AddWithValue("$typ", OutboxMessageTypes.RemoteComplete);
+            ins.Parameters.AddWithValue("$pj", JsonSerializer.Serialize(new RemoteCompletePayload
             {
                 RemoteJobId = remoteJobId,
                 FiscalReceiptNumber = result.FiscalReceiptNumber,
@@ -292,10 +292,10 @@ public sealed class SqliteJobRepository : IJobRepository
                 ReceiptTotal = result.ReceiptTotal,
                 RawResponseSnapshot = result.RawResponseJson
             }, JsonOpts));
-            insRes.Parameters.AddWithValue("$ik", outboxCompleteIdempotencyKey);
-            insRes.Parameters.AddWithValue("$ca", F(utcNow));
-            insRes.Parameters.AddWithValue("$ua", F(utcNow));
-            await insRes.ExecuteNonQueryAsync(cancellationToken);
+            ins.Parameters.AddWithValue("$ik", outboxCompleteIdempotencyKey);
+            ins.Parameters.AddWithValue("$ca", F(utcNow));
+            ins.Parameters.AddWithValue("$ua", F(utcNow));
+            await ins.ExecuteNonQueryAsync(cancellationToken);
         }
 
         await tx.CommitAsync(cancellationToken);
@@ -322,27 +322,27 @@ public sealed class SqliteJobRepository : IJobRepository
             await upd.ExecuteNonQueryAsync(cancellationToken);
         }
 
-        await using (var upd = c.CreateCommand())
+        await using (var ins = c.CreateCommand())
         {
-            upd.Transaction = tx;
-            upd.CommandText = """
+            ins.Transaction = tx;
+            ins.CommandText = """
                 INSERT INTO outbox (OutboxId, JobId, Type, PayloadJson, IdempotencyKey, Attempts, NextRunAt, CreatedAt, UpdatedAt)
                 VALUES ($oid, $jid, $typ, $pj, $ik, 0, NULL, $ca, $ua)
                 """;
-            upd.Parameters.AddWithValue("$oid", Guid.NewGuid().ToString("N"));
-            upd.Parameters.AddWithValue("$jid", jobId);
-            upd.Parameters.AddWithValue("$typ", OutboxMessageTypes.RemoteFail);
-            upd.Parameters.AddWithValue("$pj", JsonSerializer.Serialize(new { remoteJobId, error = lastErrorJson }, JsonOpts));
-            upd.Parameters.AddWithValue("$ik", outboxFailIdempotencyKey);
-            upd.Parameters.AddWithValue("$ca", F(utcNow));
-            upd.Parameters.AddWithValue("$ua", F(utcNow));
-            await upd.ExecuteNonQueryAsync(cancellationToken);
+            ins.Parameters.AddWithValue("$oid", Guid.NewGuid().ToString("N"));
+            ins.Parameters.AddWithValue("$jid", jobId);
+            ins.Parameters.AddWithValue("$typ", OutboxMessageTypes.RemoteFail);
+            ins.Parameters.AddWithValue("$pj", JsonSerializer.Serialize(new { remoteJobId, error = lastErrorJson }, JsonOpts));
+            ins.Parameters.AddWithValue("$ik", outboxFailIdempotencyKey);
+            ins.Parameters.AddWithValue("$ca", F(utcNow));
+            ins.Parameters.AddWithValue("$ua", F(utcNow));
+            await ins.ExecuteNonQueryAsync(cancellationToken);
         }
 
         await tx.CommitAsync(cancellationToken);
     }
 
-    public async Task RequeueForRetryAsync(string jobId, DateTimeOffset nextRunAt, string lastErrorJson, CancellationToken cancellationToken = default)
+    public async Task RequeueForRetryAsync(string jobId, DateTimeOffset nextRunAt, string? lastErrorJson, CancellationToken cancellationToken = default)
     {
         var utcNow = DateTimeOffset.UtcNow;
         await using var c = _db.OpenConnection();
@@ -426,35 +426,35 @@ public sealed class SqliteJobRepository : IJobRepository
             await upd.ExecuteNonQueryAsync(cancellationToken);
         }
 
-        await using (var upd = c.CreateCommand())
+        await using (var ins = c.CreateCommand())
         {
-            upd.Transaction = tx;
-            upd.CommandText = """
+            ins.Transaction = tx;
+            ins.CommandText = """
                 INSERT INTO outbox (OutboxId, JobId, Type, PayloadJson, IdempotencyKey, Attempts, NextRunAt, CreatedAt, UpdatedAt)
                 VALUES ($oid, $jid, $typ, $pj, $ik, 0, NULL, $ca, $ua)
                 """;
-            upd.Parameters.AddWithValue("$oid", Guid.NewGuid().ToString("N"));
-            upd.Parameters.AddWithValue("$jid", jobId);
-            upd.Parameters.AddWithValue("$typ", OutboxMessageTypes.RemoteFail);
+            ins.Parameters.AddWithValue("$oid", Guid.NewGuid().ToString("N"));
+            ins.Parameters.AddWithValue("$jid", jobId);
+            ins.Parameters.AddWithValue("$typ", OutboxMessageTypes.RemoteFail);
             // The payload matches the plain failure message but adds deadletter = true, so the
             // receiver can tell the two cases apart.
-            upd.Parameters.AddWithValue("$pj", JsonSerializer.Serialize(new
+            ins.Parameters.AddWithValue("$pj", JsonSerializer.Serialize(new
             {
                 remoteJobId,
                 error = lastErrorJson,
                 deadletter = true
             }, JsonOpts));
-            upd.Parameters.AddWithValue("$ik", outboxFailIdempotencyKey);
-            upd.Parameters.AddWithValue("$ca", F(utcNow));
-            upd.Parameters.AddWithValue("$ua", F(utcNow));
-            await upd.ExecuteNonQueryAsync(cancellationToken);
+            ins.Parameters.AddWithValue("$ik", outboxFailIdempotencyKey);
+            ins.Parameters.AddWithValue("$ca", F(utcNow));
+            ins.Parameters.AddWithValue("$ua", F(utcNow));
+            await ins.ExecuteNonQueryAsync(cancellationToken);
         }
 
         await tx.CommitAsync(cancellationToken);
     }
 
     /// <summary>
-    /// <c>Succeeded</c> jobokhoz, amelyekhez nincs <see cref="OutboxMessageTypes.RemoteComplete"/> outbox sor, pótolja a hiányzó befejezést.
+    /// For <c>Succeeded</c> jobs that have no <see cref="OutboxMessageTypes.RemoteComplete"/> outbox row, adds the missing completion.
     /// </summary>
     public async Task RepairSucceededMissingOutboxAsync(CancellationToken cancellationToken = default)
     {
@@ -513,14 +513,14 @@ public sealed class SqliteJobRepository : IJobRepository
             }, JsonOpts));
             // The "repair" marker keeps this key distinct from the key used in the normal
             // completion path for the same attempt.
-            ins.Parameters.AddWithValue("$ik", RalroDex.Core.DalvetecIdempotencyKey.ForAttempt(x.jobId, x.attempts, "RemoteComplete", "repair"));
+            ins.Parameters.AddWithValue("$ik", DalvetecIdempotencyKey.ForAttempt(x.jobId, x.attempts, OutboxMessageTypes.RemoteComplete, "repair"));
             ins.Parameters.AddWithValue("$ca", F(utcNow));
             ins.Parameters.AddWithValue("$ua", F(utcNow));
             await ins.ExecuteNonQueryAsync(cancellationToken);
         }
     }
 
-    /// <summary><c>Failed</c>/<c>Deadletter</c> jobokhoz, amelyekhez nincs <see cref="OutboxMessageTypes.RemoteFail"/> outbox sor (ugyanaz a logika, mint a <see cref="RepairSucceededMissingOutboxAsync"/>).</summary>
+    /// <summary>For <c>Failed</c>/<c>Deadletter</c> jobs that have no <see cref="OutboxMessageTypes.RemoteFail"/> outbox row (the same logic as <see cref="RepairSucceededMissingOutboxAsync"/>).</summary>
     public async Task RepairFailedMissingOutboxAsync(CancellationToken cancellationToken = default)
     {
         await using var c = _db.OpenConnection();
@@ -568,7 +568,7 @@ public sealed class SqliteJobRepository : IJobRepository
                 "$pj",
                 JsonSerializer.Serialize(
                     new { remoteJobId = x.remoteJobId, error = x.lastErr ?? "{}", deadletter = deadLetter }, JsonOpts));
-            ins.Parameters.AddWithValue("$ik", RalroDex.Core.DalvetecIdempotencyKey.ForAttempt(x.jobId, x.attempts, "RemoteFail", "repair"));
+            ins.Parameters.AddWithValue("$ik", DalvetecIdempotencyKey.ForAttempt(x.jobId, x.attempts, OutboxMessageTypes.RemoteFail, "repair"));
             ins.Parameters.AddWithValue("$ca", F(utcNow));
             ins.Parameters.AddWithValue("$ua", F(utcNow));
             await ins.ExecuteNonQueryAsync(cancellationToken);
@@ -576,7 +576,7 @@ public sealed class SqliteJobRepository : IJobRepository
     }
 
     /// <summary>
-    /// <c>Processing</c> jobokhoz, amelyekhez nincs <see cref="OutboxMessageTypes.RemoteStart"/> outbox sor, pótolja a hiányzó indítási üzenetet.
+    /// For <c>Processing</c> jobs that have no <see cref="OutboxMessageTypes.RemoteStart"/> outbox row, adds the missing start message.
     /// </summary>
     public async Task RepairProcessingMissingStartOutboxAsync(CancellationToken cancellationToken = default)
     {
@@ -617,7 +617,7 @@ public sealed class SqliteJobRepository : IJobRepository
             ins.Parameters.AddWithValue(
                 "$pj",
                 JsonSerializer.Serialize(new { remoteJobId = x.remoteJobId }, JsonOpts));
-            ins.Parameters.AddWithValue("$ik", RalroDex.Core.DalvetecIdempotencyKey.ForAttempt(x.jobId, x.attempts, "RemoteStart", "repair"));
+            ins.Parameters.AddWithValue("$ik", DalvetecIdempotencyKey.ForAttempt(x.jobId, x.attempts, OutboxMessageTypes.RemoteStart, "repair"));
             ins.Parameters.AddWithValue("$ca", F(utcNow));
             ins.Parameters.AddWithValue("$ua", F(utcNow));
             await ins.ExecuteNonQueryAsync(cancellationToken);
@@ -625,7 +625,7 @@ public sealed class SqliteJobRepository : IJobRepository
     }
 
     /// <summary>
-    /// <c>Failed</c>/<c>Deadletter</c> jobot újra sorba állít, ha ugyanaz a <c>deviceId:remoteJobId</c> ismét érkezik.
+    /// Puts a <c>Failed</c>/<c>Deadletter</c> job back in the queue when the same <c>deviceId:remoteJobId</c> arrives again.
     /// </summary>
     public async Task<bool> TryRequeueFailedOrDeadletterOnReofferAsync(
         string deviceId,
@@ -651,7 +651,7 @@ public sealed class SqliteJobRepository : IJobRepository
             WHERE DeviceId = $d AND IdempotencyKey = $ik AND State IN ($f, $dl)
             """;
         cmd.Parameters.AddWithValue("$q", JobStates.Queued);
-        cmd.Parameters.AddWithValue("$pj", string.IsNullOrWhiteSpace(payloadJson) ? DBNull.Value : (object?)payloadJson);
+        cmd.Parameters.AddWithValue("$pj", string.IsNullOrWhiteSpace(payloadJson) ? DBNull.Value : payloadJson);
         cmd.Parameters.AddWithValue("$u", F(utcNow));
         cmd.Parameters.AddWithValue("$d", deviceId);
         cmd.Parameters.AddWithValue("$ik", key);

@@ -60,14 +60,14 @@ public sealed class FetchJobsProcessor
             && !s.UseMockRemote)
             return;
 
-        var devSnap = await _devices.GetAsync(s.DeviceId!, cancellationToken);
+        var devSnap = await _devices.GetAsync(s.DeviceId, cancellationToken);
         // A device marked degraded is skipped until its DegradedUntil time has passed.
         if (devSnap?.DegradedUntil is { } degr && degr > DateTimeOffset.UtcNow)
             return;
 
         try
         {
-            var batch = await _remote.AcquireJobsAsync(s.DeviceId!, 25, cancellationToken);
+            var batch = await _remote.AcquireJobsAsync(s.DeviceId, 25, cancellationToken);
             foreach (var dto in batch)
             {
                 // Entries with no remote id or no payload are dropped, because the idempotency key
@@ -83,9 +83,9 @@ public sealed class FetchJobsProcessor
                 {
                     JobId = Guid.NewGuid().ToString("N"),
                     RemoteJobId = dto.RemoteJobId,
-                    DeviceId = s.DeviceId!,
+                    DeviceId = s.DeviceId,
                     IdempotencyKey = idemp,
-                    State = "Queued",
+                    State = JobStates.Queued,
                     Attempts = 0,
                     NextRunAt = null,
                     LockedUntil = null,
@@ -105,7 +105,7 @@ public sealed class FetchJobsProcessor
                 // A job that was already known may be reactivated only if it ended Failed or
                 // Deadletter; other states are left as they are.
                 var reactivated = await _jobs.TryRequeueFailedOrDeadletterOnReofferAsync(
-                    s.DeviceId!, dto.RemoteJobId, dto.Payload, cancellationToken);
+                    s.DeviceId, dto.RemoteJobId, dto.Payload, cancellationToken);
                 if (reactivated)
                     _logger.LogInformation(
                         "Requeued Failed/Deadletter job for re-offered remote {RemoteJobId}", dto.RemoteJobId);

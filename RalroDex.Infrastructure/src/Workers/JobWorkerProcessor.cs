@@ -69,14 +69,14 @@ public sealed class JobWorkerProcessor
         // becomes eligible again.
         await _jobs.ReleaseStaleProcessingLeasesAsync(DateTimeOffset.UtcNow, cancellationToken);
 
-        var dev = await _devices.GetAsync(s.DeviceId!, cancellationToken);
+        var dev = await _devices.GetAsync(s.DeviceId, cancellationToken);
         if (dev?.DegradedUntil is { } degr && degr > DateTimeOffset.UtcNow)
             return false;
 
         // The lease is never shorter than 30 seconds; a setting of 10 gives 30 and a setting of
         // 120 gives 120.
         var lease = TimeSpan.FromSeconds(Math.Max(30, s.LeaseDurationSeconds));
-        var job = await _jobs.TryAcquireLeaseAsync(s.DeviceId!, _lockOwner, lease, DateTimeOffset.UtcNow, cancellationToken);
+        var job = await _jobs.TryAcquireLeaseAsync(s.DeviceId, _lockOwner, lease, DateTimeOffset.UtcNow, cancellationToken);
         if (job is null)
             return false;
 
@@ -104,7 +104,7 @@ public sealed class JobWorkerProcessor
                 job.JobId,
                 errJson,
                 job.RemoteJobId,
-                DalvetecIdempotencyKey.ForAttempt(job.JobId, job.Attempts, "RemoteFail", "payload"),
+                DalvetecIdempotencyKey.ForAttempt(job.JobId, job.Attempts, OutboxMessageTypes.RemoteFail, "payload"),
                 cancellationToken);
             return true;
         }
@@ -126,7 +126,7 @@ public sealed class JobWorkerProcessor
                 CreatedAt = DateTimeOffset.UtcNow
             };
             await _jobs.MarkSucceededWithResultAsync(job.JobId, result, job.RemoteJobId,
-                DalvetecIdempotencyKey.ForAttempt(job.JobId, job.Attempts, "RemoteComplete"), cancellationToken);
+                DalvetecIdempotencyKey.ForAttempt(job.JobId, job.Attempts, OutboxMessageTypes.RemoteComplete), cancellationToken);
             _logger.LogInformation("Job {JobId} succeeded via /{Path}", job.JobId, deviceRequest.TfsPath);
         }
         else if (outcome is FiscalizeOutcome.Failure fail)
@@ -137,12 +137,12 @@ public sealed class JobWorkerProcessor
             if (!fail.Error.Retryable)
             {
                 await _jobs.MarkFailedWithOutboxAsync(job.JobId, errJson, job.RemoteJobId,
-                    DalvetecIdempotencyKey.ForAttempt(job.JobId, job.Attempts, "RemoteFail"), cancellationToken);
+                    DalvetecIdempotencyKey.ForAttempt(job.JobId, job.Attempts, OutboxMessageTypes.RemoteFail), cancellationToken);
             }
             else if (job.Attempts >= s.MaxAttempts)
             {
                 await _jobs.MarkDeadletterWithOutboxAsync(job.JobId, errJson, job.RemoteJobId,
-                    DalvetecIdempotencyKey.ForAttempt(job.JobId, job.Attempts, "RemoteFail", "dead"), cancellationToken);
+                    DalvetecIdempotencyKey.ForAttempt(job.JobId, job.Attempts, OutboxMessageTypes.RemoteFail, "dead"), cancellationToken);
                 _logger.LogWarning("Job {JobId} deadlettered after max attempts", job.JobId);
             }
             else
