@@ -255,7 +255,7 @@ public static class GatewayPaths
         // Relative paths are anchored to the given base directory; if none is given, GetFullPath
         // below resolves them against the process working directory instead.
         if (!Path.IsPathRooted(expanded) && !string.IsNullOrWhiteSpace(baseDirectoryForRelative))
-            expanded = Path.Combine(baseDirectoryForRelative!, expanded);
+            expanded = Path.Combine(baseDirectoryForRelative, expanded);
         path = Path.GetFullPath(expanded);
         return true;
     }
