@@ -415,7 +415,7 @@ namespace Galberel.Fiscal.Driver
         {
            RacunStavka stavka = new RacunStavka();
            Artikal artikal = new Artikal();
-           artikal.Sifra = sifraArtikla.ToString();
+           artikal.Sifra = sifraArtikla;
            artikal.Naziv = NazivArtikla;
            artikal.JM = JM;
            artikal.Stopa = porez;
@@ -495,7 +495,7 @@ namespace Galberel.Fiscal.Driver
         {
             RacunStavka stavka = new RacunStavka();
             Artikal artikal = new Artikal();
-            artikal.Sifra = sifraArtikla.ToString();
+            artikal.Sifra = sifraArtikla;
             artikal.Naziv = NazivArtikla;
             artikal.JM = JM;
             artikal.Stopa = porez;
@@ -604,8 +604,7 @@ namespace Galberel.Fiscal.Driver
 
         public KasaOdgovor ResetZahtjevaNaServeru()
         {
-            bool lSrv = false;
-            return PostZahtjev(lSrv, "ResetZahtjevaNaServeru");
+            return PostZahtjev(false, "ResetZahtjevaNaServeru");
         }
 
         private KasaOdgovor PostZahtjev<T>(T zahtjev, string address)
@@ -832,8 +831,7 @@ namespace Galberel.Fiscal.Driver
             _port = port;
             oper.BrojOperatora = operater;
             oper.Lozinka = lozinka;
-            KasaOdgovor lOdgovor=PostZahtjev(oper,"Inicijalizacija2");
-            return lOdgovor;
+            return PostZahtjev(oper,"Inicijalizacija2");
         }
 
         public bool Inicijalizacija(string tringserver, int port, int operater, string lozinka)
