@@ -24,7 +24,7 @@ namespace Galberel.Fiscal.POS
         private System.Windows.Forms.Button btnNew;
         private System.Windows.Forms.ProgressBar pgMain;
         private System.Windows.Forms.Button btnSave;
-        private bool readArtikli = false;
+        private bool readKupci = false;
         private DataGridViewTextBoxColumn Sifra;
         private DataGridViewTextBoxColumn Naziv;
         private DataGridViewTextBoxColumn Adresa;
@@ -54,7 +54,7 @@ namespace Galberel.Fiscal.POS
         {
             if (btnReadFromFP.Text == "Zaustavi èitanje")
             {
-                readArtikli = false;
+                readKupci = false;
             }
             else
             {
@@ -64,7 +64,7 @@ namespace Galberel.Fiscal.POS
                     Application.DoEvents();
                     int sifra;
                     Int32.TryParse(txtOd.Text, out sifra);
-                    this.readArtikli = true;
+                    this.readKupci = true;
                     pgMain.Minimum = 0;
                     pgMain.Maximum = 0;
                     _list.Clear();
@@ -93,13 +93,13 @@ namespace Galberel.Fiscal.POS
                     {
                         foreach (Kupac kupac in kupci.Kupci)
                         {
-                            if (!this.readArtikli) break;
+                            if (!this.readKupci) break;
                             _list.Add(kupac);
                             bind.ResetBindings(false);
                             Application.DoEvents();
                         }
                     }
-                    this.readArtikli = false;
+                    this.readKupci = false;
                     btnReadFromFP.Text = "Èitaj kupce";
                 }
             }

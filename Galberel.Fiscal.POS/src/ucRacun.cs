@@ -109,7 +109,7 @@ namespace Galberel.Fiscal.POS
 
         private void txtKupacIBK_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == 13)
+            if (e.KeyChar == (char) Keys.Enter)
             {
                 var Formater = new BinaryFormatter();
                 KupciLista Lista = null;
@@ -148,7 +148,7 @@ namespace Galberel.Fiscal.POS
 
         private void txtKolicina_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == 13)
+            if (e.KeyChar == (char) Keys.Enter)
             {
                 if (txtSifra.Text != ""
                     && txtNaziv.Text != ""
@@ -191,7 +191,7 @@ namespace Galberel.Fiscal.POS
                     if (StavkaPoStavka)
                     {
                         var rs = stavka.Convert();
-                        KasaOdgovor odgovor = _printer.DodajStavkuRacunaIPrintaj(rs);
+                        _printer.DodajStavkuRacunaIPrintaj(rs);
                     }
                 }
             }
@@ -236,7 +236,7 @@ namespace Galberel.Fiscal.POS
 
         private void Sell_KeyPress(object sender, KeyPressEventArgs e)
         {
-            if (e.KeyChar == 13)
+            if (e.KeyChar == (char) Keys.Enter)
             {
                 var tbox = (TextBox) sender;
                 if (IsTextValidated(tbox.Text))
