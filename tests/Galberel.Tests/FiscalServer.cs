@@ -27,10 +27,24 @@ namespace Galberel.Tests
             new System.Threading.Thread(ReadOutput) { IsBackground = true }.Start();
         }
 
-        /// <summary>What the stand-in has printed: one line per request, and the texts it prints.</summary>
+        /// <summary>
+        /// What the stand-in has printed: one line per request, and the texts it prints. The stand-in prints
+        /// before it answers, but the lines reach this process through a pipe and a reader thread, so this
+        /// waits until nothing more has come for a moment.
+        /// </summary>
         public string Output
         {
-            get { lock (_output) return _output.ToString(); }
+            get
+            {
+                for (string seen = null; ; System.Threading.Thread.Sleep(100))
+                {
+                    string now;
+                    lock (_output) now = _output.ToString();
+                    if (now == seen)
+                        return now;
+                    seen = now;
+                }
+            }
         }
 
         void ReadOutput()
