@@ -222,8 +222,7 @@ public sealed class DalvetecFiscalDevicesHttpClient : IDalvetecFiscalDevicesClie
 	/// </summary>
 	private string RequireBaseUrl()
 	{
-		var s = _settings.GetCurrent();
-		var baseUrl = DalvetecApiBaseResolver.Resolve(s);
+		var baseUrl = DalvetecApiBaseResolver.Resolve(_settings.GetCurrent());
 		if (string.IsNullOrWhiteSpace(baseUrl))
 			throw new DalvetecFiscalDevicesException("API URL is not configured. Set Remote base URL or Dalvetec API base URL in Setup.");
 

@@ -217,8 +217,7 @@ public sealed class RemoteQueueHttpClient : IRemoteQueueClient, IDisposable
 
     private string? ResolveBaseUrl()
     {
-        var s = _settingsProvider.GetCurrent();
-        return DalvetecApiBaseResolver.Resolve(s);
+        return DalvetecApiBaseResolver.Resolve(_settingsProvider.GetCurrent());
     }
 
     private void AddAuth(HttpRequestMessage req)
